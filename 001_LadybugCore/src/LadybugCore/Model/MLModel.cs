@@ -1,0 +1,8 @@
+namespace LadybugCore.Model
+{
+    public enum MLModelType
+    {
+        SmartSlider,
+        PCC,
+    }
+}

@@ -1,0 +1,14 @@
+namespace LadybugCore.Model
+{
+    public enum MathFunctionType
+    {
+        AVERAGE,
+        MIN,
+        MAX,
+        SUM,
+        SUBTRACT,
+        MULTIPLY,
+        FFT,
+        HISTOGRAM
+    }
+}
