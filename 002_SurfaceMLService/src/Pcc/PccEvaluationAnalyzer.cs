@@ -63,7 +63,7 @@ namespace SurfaceMLService.Pcc
 
             var dataStoreSearchEnd = currentTime;
 
-            var allOutputsWithData = pccData.GetModelEvaluationEventOutputData(dataStoreSearchStart, dataStoreSearchEnd, metCriteriaOnly: true);
+            var allOutputsWithData = pccData.GetModelEvaluationEventOutputData(dataStoreSearchStart, dataStoreSearchEnd, getCurrentVersionOnly: true);
             var orderedOutputsWithData = allOutputsWithData.OrderBy(r => r.timeStamp).ToList();
 
             //print debug info

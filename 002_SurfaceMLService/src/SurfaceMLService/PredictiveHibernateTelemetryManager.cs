@@ -115,7 +115,7 @@ namespace SurfaceMLService.PredictiveHibernate
 
             telemetryQueue.Enqueue(genTelemetry);
 
-            telemetryCacheUploader?.StartTimer(deferred: true);
+            telemetryCacheUploader?.StartTimer(immediateTrigger: false);
         }
 
         private void TelemetryCacheUpload()
@@ -158,8 +158,8 @@ namespace SurfaceMLService.PredictiveHibernate
             // retrieve data of interest
             evalPeriodData = new PredictiveHibernateTelemetryManager.EvaluationPeriodTelemetryData();
 
-            List<PredictiveHibernateModelEvaluator.ModelEvaluationEventData> mlData = phData.GetModelEvaluationEventData(periodStartTime, periodEndTime, validResultsOnly: true).OrderBy(r => r.evalTimestampUtc).ToList();
-            List<PredictiveHibernateEvaluationAnalyzer.EvaluationAnalysisData> evalData = phData.GetModelEvaluationAnalysisEventData(periodStartTime, periodEndTime, validResultsOnly: true).OrderBy(r => r.analysisCreationTime).ToList();
+            List<PredictiveHibernateModelEvaluator.ModelEvaluationEventData> mlData = phData.GetModelEvaluationEventData(periodStartTime, periodEndTime, getCurrentVersionOnly: true).OrderBy(r => r.evalTimestampUtc).ToList();
+            List<PredictiveHibernateEvaluationAnalyzer.EvaluationAnalysisData> evalData = phData.GetModelEvaluationAnalysisEventData(periodStartTime, periodEndTime, getCurrentVersionOnly: true).OrderBy(r => r.analysisCreationTime).ToList();
             List<DataPoint> suspendResumeStatuses = phData.GetSuspendResumeStatusesWithinSpan(periodStartTime, periodEndTime).OrderBy(r => r.Timestamp).ToList();
             List<CsEnterReasonEventStoredData> csEntryEvents = phData.GetCSEntryEventStoredData(periodStartTime, periodEndTime).OrderBy(r => r.timeStampUtc).ToList();
             List<CsExitReasonEventStoredData> csExitEvents = phData.GetCSExitEventStoredData(periodStartTime, periodEndTime).OrderBy(r => r.timeStampUtc).ToList();
@@ -351,7 +351,7 @@ namespace SurfaceMLService.PredictiveHibernate
         {
             // check current screen status
             Win32API.MonitorPowerStatus curStatus = DataSourceLib.WindowsEventDataSource.GetMonitorPowerStatus();
-            if (curStatus == Win32API.MonitorPowerStatus.OFF)
+            if (curStatus == Win32API.MonitorPowerStatus.Off)
             {
                 Trace.WriteLine($"PredictiveHibernateTelemetryManager.ScreenStatusUpdate: monitor OFF - deferring analysis for {TelemetryBuildDeferredCheckWaitMsAfterMonitorOff} ms");
 

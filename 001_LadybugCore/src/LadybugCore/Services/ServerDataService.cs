@@ -37,7 +37,7 @@ namespace LadybugCore.Services
 
         public void OnNext(object value)
         {
-            IList<Record> records = dataTranslator.TranslateToRecord(value);
+            IEnumerable<Record> records = dataTranslator.TranslateToRecord(value);
 
             foreach(Record record in records)
             {

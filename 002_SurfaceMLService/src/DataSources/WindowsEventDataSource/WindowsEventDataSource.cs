@@ -6,11 +6,11 @@ using System.Threading;
 using Microsoft.Diagnostics.Tracing;
 using Microsoft.Diagnostics.Tracing.Session;
 using Microsoft.Extensions.Logging;
-using SurfaceCommonHeaders.Battery;
-using SurfaceCommonHeaders.StandardTypes;
+using static SurfaceCommonHeaders.Battery;
+using static SurfaceCommonHeaders.StandardTypes;
 using SurfaceMLService.Devices;
 using SurfaceMLService.Utilities;
-using SurfaceMLService.Utilities.Win32API;
+using static SurfaceMLService.Utilities.Win32API;
 using Windows.System.Power;
 using LadybugCore;
 using LadybugCore.Interfaces;
@@ -142,7 +142,15 @@ namespace DataSourceLib
             ResumeModernStandby = (int)50,
             InputTouch = (int)54,
             RestrictedStandbyBatteryDrain = (int)55,
-            RestrictedStandbyDoze = (int)56
+            RestrictedStandbyDoze = (int)56,
+            Hibernate = (int)21
+        }
+
+        public enum CsEntryReasons
+        {
+            UserActivdward = (int)60,
+            ReducedSessionDisplay = (int)61,
+            ReducedSessionSleepTimer = (int)62
         }
 
         public enum SuspendResumeState
@@ -394,7 +402,7 @@ namespace DataSourceLib
             var pastPsuTransitionsFromStore = DataPointParsing.GetAllDataPoints(dataStore, RequestData.POWER_BROADCAST_ACDC_POWER_SOURCE_STATUS);
             foreach (PsuTransitionEvent psuTransitionEvent in psuTransitionData.PsuEventCache.PsuEventCache)
             {
-                SYSTEM_POWER_CONDITION powerSourceState = psuTransitionEvent.IsPsuAttached != StandardBoolStatus.False ? SYSTEM_POWER_CONDITION.PoAc : SYSTEM_POWER_CONDITION.PoDc;
+                SYSTEM_POWER_CONDITION powerSourceState = psuTransitionEvent.IsPsuAttached != StandardBoolStatus.StandardBoolStatusFalse ? SYSTEM_POWER_CONDITION.PoAc : SYSTEM_POWER_CONDITION.PoDc;
                 DateTime eventTimeStampUtc = DateTimeOffset.FromUnixTimeSeconds(psuTransitionEvent.UtcTimeSec).UtcDateTime;
 
                 if (psuTransitionEvent.UtcTimeSec != 0
@@ -661,7 +669,7 @@ namespace DataSourceLib
 
         public static SYSTEM_POWER_CONDITION PsuAttachStateToPowerConditionState(StandardBoolStatus isPsuAttached)
         {
-            return isPsuAttached != StandardBoolStatus.False ? SYSTEM_POWER_CONDITION.PoAc : SYSTEM_POWER_CONDITION.PoDc;
+            return isPsuAttached != StandardBoolStatus.StandardBoolStatusFalse ? SYSTEM_POWER_CONDITION.PoAc : SYSTEM_POWER_CONDITION.PoDc;
         }
 
         public override void Dispose()

@@ -333,7 +333,7 @@ namespace SurfaceMLService.Pcc
                     modelData.isScreenOff_p1t0 = modelEvalResultItem.input.isScreenOff_p1t0;
                     modelData.isScreenOff_t23 = modelEvalResultItem.input.isScreenOff_t23;
                     modelData.isScreenOff_t24 = modelEvalResultItem.input.isScreenOff_t24;
-                    modelData.isScreenOff_tprev = modelEvalResultItem.input.isOnBattery_tprev;
+                    modelData.isScreenOff_tprev = modelEvalResultItem.input.isScreenOff_tprev;
                     modelData.deviceTimezone = modelEvalResultItem.input.deviceTimezone;
                     modelData.hourOfDay = modelEvalResultItem.input.hourOfDay;
                     modelData.dayOfWeek = modelEvalResultItem.input.dayOfWeek;

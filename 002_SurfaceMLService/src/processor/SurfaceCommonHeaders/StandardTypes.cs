@@ -526,6 +526,10 @@ namespace SurfaceCommonHeaders
             ProductIdType878Poi = 0x0083,
             ProductIdType874Goa = 0x0084,
             ProductIdType912Qul = 0x0086,
+            ProductIdType905SLT10 = 0x0087,
+            ProductIdType905SLT11 = 0x0088,
+            ProductIdType906SLT10 = 0x0089,
+            ProductIdType906SLT11 = 0x008A,
         }
 
         [StructLayout(LayoutKind.Sequential, Pack = 1)]

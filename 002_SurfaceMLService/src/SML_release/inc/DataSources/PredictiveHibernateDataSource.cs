@@ -3,7 +3,7 @@ using LadybugCore.Model;
 using LadybugCore.Services;
 using LadybugCore.Utilities;
 using Microsoft.Extensions.Logging;
-using SurfaceCommonHeaders.StandardTypes;
+using static SurfaceCommonHeaders.StandardTypes;
 using SurfaceMLService.Devices;
 using SurfaceMLService.PredictiveHibernate;
 using SurfaceMLService.Utilities;
@@ -84,7 +84,7 @@ namespace DataSourceLib.DataSources
 
             // make sure our initial poll rate is right. Note: these will be overwritten on the next polling period without DsConfig.force true.
             dsConfig.PollPeriodms = mlModelRecord.PollRateMs;
-            dsConfig.CollectionMode = DatasourceConfig.COLLECTION_MODE.POLLED;
+            dsConfig.CollectionMode = DatasourceConfig.COLLECTION_MODE.POLL_AND_PUSH;
             metaStore.Update(dsConfig);
 
             if (mlModelRecord == null)
@@ -106,6 +106,7 @@ namespace DataSourceLib.DataSources
             System.Diagnostics.Trace.WriteLine("PredictiveHibernateDataSource: model path: " + ModelNames[0]);
 
             predictiveHibernateDsData = new PredictiveHibernateDataManager(smlsVersion, SourceId, store, predictiveHibernateModel);
+            TryCreateDataItemMeta(predictiveHibernateDsData.GenerateMetaData());
 
             // create evaluator object
             modelEvaluator = new PredictiveHibernateModelEvaluator(predictiveHibernateDsData);

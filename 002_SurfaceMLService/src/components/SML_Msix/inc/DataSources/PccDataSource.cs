@@ -84,7 +84,7 @@ namespace DataSourceLib.DataSources
 
             // make sure our initial poll rate is right. Note: these will be overwritten on the next polling period without DsConfig.force true.
             dsConfig.PollPeriodms = mlModelRecord.PollRateMs;
-            dsConfig.CollectionMode = DatasourceConfig.COLLECTION_MODE.POLLED;
+            dsConfig.CollectionMode = DatasourceConfig.COLLECTION_MODE.POLL_AND_PUSH;
             metaStore.Update(dsConfig);
 
             if (mlModelRecord == null)
@@ -109,6 +109,7 @@ namespace DataSourceLib.DataSources
             }
 
             pccDsData = new PccDataManager(smlsVersion, SourceId, store, pccModelDataList);
+            TryCreateDataItemMeta(pccDsData.GenerateMetaData());
 
             GenerateCommandDescriptors(metaStore);
 

@@ -1,0 +1,65 @@
+// Stand-in for the tensor types of Windows ML (Microsoft.AI.MachineLearning), held as ONNX Runtime tensors.
+using Microsoft.ML.OnnxRuntime;
+using Microsoft.ML.OnnxRuntime.Tensors;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Microsoft.AI.MachineLearning
+{
+    public interface ITensor
+    {
+        NamedOnnxValue ToOnnxValue(string name);
+    }
+
+    public abstract class TensorBase<T> : ITensor
+    {
+        private readonly T[] data;
+        private readonly int[] shape;
+
+        /// <summary>
+        /// A -1 dimension takes its size from the data.
+        /// </summary>
+        protected TensorBase(T[] data, IEnumerable<long> shape)
+        {
+            this.data = data;
+            int known = (int)shape.Where(d => d >= 0).Aggregate(1L, (a, d) => a * d);
+            this.shape = shape.Select(d => d < 0 ? data.Length / known : (int)d).ToArray();
+        }
+
+        public IReadOnlyList<T> GetAsVectorView()
+        {
+            return data;
+        }
+
+        public NamedOnnxValue ToOnnxValue(string name)
+        {
+            return NamedOnnxValue.CreateFromTensor(name, new DenseTensor<T>(data, shape));
+        }
+    }
+
+    public sealed class TensorFloat : TensorBase<float>
+    {
+        internal TensorFloat(float[] data, IEnumerable<long> shape) : base(data, shape) { }
+        internal TensorFloat(float[] data, int[] shape) : base(data, shape.Select(d => (long)d)) { }
+        public static TensorFloat CreateFromArray(IEnumerable<long> shape, float[] data) => new TensorFloat(data, shape);
+    }
+
+    public sealed class TensorInt64Bit : TensorBase<long>
+    {
+        internal TensorInt64Bit(long[] data, IEnumerable<long> shape) : base(data, shape) { }
+        internal TensorInt64Bit(long[] data, int[] shape) : base(data, shape.Select(d => (long)d)) { }
+        public static TensorInt64Bit CreateFromArray(IEnumerable<long> shape, long[] data) => new TensorInt64Bit(data, shape);
+    }
+
+    public sealed class TensorString : TensorBase<string>
+    {
+        private TensorString(string[] data, IEnumerable<long> shape) : base(data, shape) { }
+        public static TensorString CreateFromArray(IEnumerable<long> shape, string[] data) => new TensorString(data, shape);
+    }
+
+    public sealed class TensorBoolean : TensorBase<bool>
+    {
+        private TensorBoolean(bool[] data, IEnumerable<long> shape) : base(data, shape) { }
+        public static TensorBoolean CreateFromArray(IEnumerable<long> shape, bool[] data) => new TensorBoolean(data, shape);
+    }
+}

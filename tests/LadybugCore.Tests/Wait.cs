@@ -1,0 +1,22 @@
+using System.Diagnostics;
+
+namespace LadybugCore.Tests
+{
+    public static class Wait
+    {
+        /// <summary>
+        /// Polls the condition until it holds or the timeout passes; returns its last value.
+        /// </summary>
+        public static bool Until(Func<bool> condition, int timeoutMs = 5000)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (watch.ElapsedMilliseconds > timeoutMs)
+                    return condition();
+                Thread.Sleep(10);
+            }
+            return true;
+        }
+    }
+}
