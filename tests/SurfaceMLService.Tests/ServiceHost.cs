@@ -1,0 +1,88 @@
+using LadybugCore.Model;
+using LadybugCore.Services;
+using Microsoft.Extensions.Hosting;
+using SurfaceMLService;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using Xunit;
+using Record = LadybugCore.Model.Record;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace SurfaceMLService.Tests
+{
+    /// <summary>
+    /// The service's host started in-process on a temporary data folder, with the Ladybug address and port it is given.
+    /// </summary>
+    public sealed class ServiceHost : IDisposable
+    {
+        public readonly string DataFolder;
+        private IHost host;
+
+        public ServiceHost(string dataFolder = null, int ladybugPort = 0)
+        {
+            DataFolder = dataFolder ?? Path.Combine(Path.GetTempPath(), "smls-" + Guid.NewGuid());
+            host = Program.CreateHostBuilder(new[]
+            {
+                "--DataFolder", DataFolder,
+                "--Ladybug:Address", "127.0.0.1",
+                "--Ladybug:Port", (ladybugPort == 0 ? FreePort() : ladybugPort).ToString(),
+            }).Build();
+            host.StartAsync().GetAwaiter().GetResult();
+        }
+
+        public static int FreePort()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        /// <summary>
+        /// Stops the service, which saves its stores, and returns the saved data store.
+        /// </summary>
+        public DataStore Stop()
+        {
+            host?.StopAsync().GetAwaiter().GetResult();
+            host?.Dispose();
+            host = null;
+            DataStore saved = new DataStore(Path.Combine(DataFolder, "SmlsDataStore.db"));
+            saved.Load();
+            return saved;
+        }
+
+        public void Dispose()
+        {
+            Stop();
+        }
+    }
+
+    /// <summary>
+    /// Collects the Trace lines written while it lives.
+    /// </summary>
+    public sealed class TraceLines : TraceListener
+    {
+        public readonly ConcurrentQueue<string> Lines = new ConcurrentQueue<string>();
+
+        public TraceLines()
+        {
+            Trace.Listeners.Add(this);
+        }
+
+        public bool Contains(string text) => Lines.Any(l => l.Contains(text));
+
+        public override void Write(string message) => Lines.Enqueue(message);
+
+        public override void WriteLine(string message) => Lines.Enqueue(message);
+
+        protected override void Dispose(bool disposing)
+        {
+            Trace.Listeners.Remove(this);
+            base.Dispose(disposing);
+        }
+    }
+}

@@ -1,0 +1,32 @@
+using LadybugCore.Model;
+using LadybugCore.Tests;
+using SurfaceMLService.Pcc;
+using Xunit;
+
+namespace SurfaceMLService.Tests
+{
+    public class WorkerTests
+    {
+        [Fact]
+        public void ServiceStartsEvaluatesPccAndKeepsItsCreationMarker()
+        {
+            using TraceLines trace = new TraceLines();
+            ServiceHost service = new ServiceHost();
+            Assert.True(Wait.Until(() => trace.Contains("PccDataSource: ModelEvaluationEvent"), 10000));
+            var saved = service.Stop();
+
+            DataPoint marker = (DataPoint)saved.Read(Worker.SMLS_DATASTORE_CREATION_MARKER_GUID).Single();
+            Assert.NotEmpty(saved.Read(RequestData.POWER_MANAGER_POWER_SUPPLY_STATUS));
+            Assert.NotEmpty(saved.Read(RequestData.POWER_MANAGER_REMAINING_CHARGE_PERCENT));
+            Assert.NotEmpty(saved.Read(RequestData.POWER_BROADCAST_MONITOR_STATUS));
+            Assert.NotEmpty(saved.Read(RequestData.POWER_BROADCAST_ACDC_POWER_SOURCE_STATUS));
+            Assert.Single(saved.Read(PccDataManager.PCC_MODEL_EVALUATION_CREATION_MARKER_GUID));
+            Assert.Single(saved.Read(PccDataManager.PCC_FW_PREDICTIONS_SENT_GUID));
+
+            ServiceHost second = new ServiceHost(service.DataFolder);
+            var savedAgain = second.Stop();
+            Assert.Equal(marker.Timestamp, ((DataPoint)savedAgain.Read(Worker.SMLS_DATASTORE_CREATION_MARKER_GUID).Single()).Timestamp);
+            Directory.Delete(service.DataFolder, true);
+        }
+    }
+}
