@@ -1,11 +1,15 @@
+using LadybugCore.Interfaces;
 using LadybugCore.Model;
 using LadybugCore.Services;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using SurfaceMLService;
 using System.Collections.Concurrent;
 using System.Diagnostics;
+using System.Diagnostics.Tracing;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using Xunit;
 using Record = LadybugCore.Model.Record;
 
@@ -33,6 +37,34 @@ namespace SurfaceMLService.Tests
             host.StartAsync().GetAwaiter().GetResult();
         }
 
+        public Worker Worker => host.Services.GetServices<IHostedService>().OfType<Worker>().Single();
+
+        /// <summary>
+        /// The live data store of the running service.
+        /// </summary>
+        public IStore Store => Field<IStore>(Worker, "dataStore");
+
+        /// <summary>
+        /// A private field of one of the service's objects, as the service joined them.
+        /// </summary>
+        public static T Field<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(owner);
+        }
+
+        /// <summary>
+        /// Writes the data store file the service will load, with the given points.
+        /// </summary>
+        public static string Seed(params DataPoint[] points)
+        {
+            string dataFolder = Path.Combine(Path.GetTempPath(), "smls-" + Guid.NewGuid());
+            Directory.CreateDirectory(dataFolder);
+            DataStore store = new DataStore();
+            store.Create(points.Cast<Record>().ToList());
+            store.Save(Path.Combine(dataFolder, "SmlsDataStore.db"));
+            return dataFolder;
+        }
+
         public static int FreePort()
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
@@ -50,6 +82,10 @@ namespace SurfaceMLService.Tests
             host?.StopAsync().GetAwaiter().GetResult();
             host?.Dispose();
             host = null;
+            // the telemetry managers keep their event sources after the service stops; one process runs one service,
+            // so the next host's sources of the same names need these gone
+            foreach (EventSource source in EventSource.GetSources().Where(s => s.Name.StartsWith("Microsoft.Surface.SMLS.")))
+                source.Dispose();
             DataStore saved = new DataStore(Path.Combine(DataFolder, "SmlsDataStore.db"));
             saved.Load();
             return saved;
@@ -58,6 +94,7 @@ namespace SurfaceMLService.Tests
         public void Dispose()
         {
             Stop();
+            Directory.Delete(DataFolder, true);
         }
     }
 
