@@ -73,14 +73,11 @@ namespace SurfaceMLService.Pcc
             var allPsuData = pccData.GetAllPsuStatuses();
             var orderedPsuStatuses = allPsuData.OrderBy(r => r.Timestamp).ToList();
 
-            //analysis each output with data
+            //analysis each output with data; the periods that ended up to lastEvaluationAnalyzedTime were analysed before
+            var analyzedUntil = lastEvaluationAnalyzedTime;
             foreach (var eventOutput in orderedOutputsWithData)
             {
                 var predictionStartTime = eventOutput.timeStamp;
-                if (predictionStartTime > lastEvaluationAnalyzedTime)
-                {
-                    lastEvaluationAnalyzedTime = predictionStartTime;
-                }
 
                 foreach (var modelOutputResult in eventOutput.modelOutputResults)
                 {
@@ -88,7 +85,7 @@ namespace SurfaceMLService.Pcc
                     var predictionPeriodStartTime = predictionStartTime.AddHours(modelOutputResult.modelHourOffset);
                     var predictionPeriodEndTime = predictionPeriodStartTime.AddHours(1);
 
-                    if (predictionPeriodEndTime > lastEvaluationAnalyzedTime &&
+                    if (predictionPeriodEndTime > analyzedUntil &&
                         predictionPeriodEndTime <= currentTime)
                     {
                         EvaluationAnalysisData analysisData = new EvaluationAnalysisData();
@@ -109,6 +106,10 @@ namespace SurfaceMLService.Pcc
                             analysisData.probabilityAccuracy = 1 - Math.Abs(analysisData.predictedProbability0 - (1 - analysisData.actualIsOnBatteryRatio));
 
                             analysisDataOutput.Add(analysisData);
+                            if (predictionPeriodEndTime > lastEvaluationAnalyzedTime)
+                            {
+                                lastEvaluationAnalyzedTime = predictionPeriodEndTime;
+                            }
                             Trace.WriteLine("AnalyzePastPredictions: Analysis Created - modelIdx = " + modelOutputResult.modelHourOffset.ToString() + ", periodStart = " + predictionPeriodStartTime.ToString() + ", periodEnd = " + predictionPeriodEndTime.ToString());
                         }
                         catch (Exception ex)
