@@ -49,6 +49,13 @@ namespace LadybugCore.Tests
             server.Broadcast(new RequestData { RequestId = RequestData.REQUEST_ID.REQUEST_GET });
             Assert.True(Wait.Until(() => atFirst.Count == 2 && atSecond.Count == 1));
 
+            // a failing handler does not end the connection
+            second.ReceivedRecord += records => throw new InvalidOperationException();
+            server.Broadcast(new RequestData());
+            server.Broadcast(new RequestData());
+            Assert.True(Wait.Until(() => atSecond.Count == 3));
+            Assert.Equal(2, connected.Count);
+
             first.Dispose();
             Assert.True(Wait.Until(() => disconnected.Count == 1));
             Assert.Same(firstAtServer, disconnected.Single());

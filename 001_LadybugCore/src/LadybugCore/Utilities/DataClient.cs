@@ -70,7 +70,7 @@ namespace LadybugCore.Utilities
                     }
                     IList<Record> records;
                     while ((records = RecordStream.Read(client.GetStream())) != null)
-                        ReceivedRecord?.Invoke(records);
+                        Receive(records);
                 }
                 catch (Exception)
                 {
@@ -82,6 +82,19 @@ namespace LadybugCore.Utilities
                 }
                 if (!disposed)
                     Thread.Sleep(RECONNECT_PERIOD_MS);
+            }
+        }
+
+        private void Receive(IList<Record> records)
+        {
+            try
+            {
+                ReceivedRecord?.Invoke(records);
+            }
+            catch (Exception ex)
+            {
+                // a handler's failure does not end the connection
+                Trace.WriteLine("DataClient: received record handler failed: " + ex.Message);
             }
         }
 
