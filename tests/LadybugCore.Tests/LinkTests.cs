@@ -2,7 +2,6 @@ using LadybugCore.Model;
 using LadybugCore.Services;
 using LadybugCore.Utilities;
 using System.Collections.Concurrent;
-using System.Net;
 using System.Net.Sockets;
 using Xunit;
 using Record = LadybugCore.Model.Record;
@@ -11,15 +10,6 @@ namespace LadybugCore.Tests
 {
     public class LinkTests
     {
-        private static int FreePort()
-        {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         [Fact]
         public void RecordsTravelBothWaysAndClientsAreTracked()
         {
@@ -65,7 +55,7 @@ namespace LadybugCore.Tests
         [Fact]
         public void ClientWritesSafelyWithoutServerAndConnectsWhenItComes()
         {
-            int port = FreePort();
+            int port = Wait.FreePort();
             using DataClient client = new DataClient("127.0.0.1", port);
             client.Write(new DataPoint { Id = RequestData.SMLS, Log = "dropped" });
             Assert.False(client.Connected);

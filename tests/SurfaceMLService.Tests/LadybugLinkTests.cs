@@ -32,22 +32,6 @@ namespace SurfaceMLService.Tests
             public void Dispose() => Manager.Dispose();
         }
 
-        private sealed class ServiceLogListener : EventListener
-        {
-            public readonly ConcurrentQueue<EventWrittenEventArgs> Events = new ConcurrentQueue<EventWrittenEventArgs>();
-            public ServiceLogListener()
-            {
-                foreach (EventSource source in EventSource.GetSources())
-                    OnEventSourceCreated(source);
-            }
-            protected override void OnEventSourceCreated(EventSource source)
-            {
-                if (source.Name == "SurfaceMachineLearningService")
-                    EnableEvents(source, EventLevel.Verbose);
-            }
-            protected override void OnEventWritten(EventWrittenEventArgs e) => Events.Enqueue(e);
-        }
-
         private static bool LogArrived(Ladybug ladybug, string text) =>
             ladybug.Data.Read(RequestData.SMLS).Cast<DataPoint>().Any(p => p.Log.StartsWith("SMLS: ") && p.Log.Contains(text));
 
@@ -55,7 +39,7 @@ namespace SurfaceMLService.Tests
         public void DescriptorsDataAndLogsReachTheLadybugTool()
         {
             using Ladybug ladybug = new Ladybug();
-            using ServiceLogListener listener = new ServiceLogListener();
+            using SourceListener listener = new SourceListener("SurfaceMachineLearningService");
             using ServiceHost service = new ServiceHost(ladybugPort: ladybug.Server.Port);
 
             // descriptors, configs, command descriptors and metas of each source land in the tool's stores

@@ -141,24 +141,6 @@ namespace SurfaceMLService.Tests
             Assert.Equal(3, Data(service).GetModelEvaluationAnalysisEventData(DateTime.MinValue, DateTime.UtcNow, true).Count);
         }
 
-        private sealed class TelemetryListener : EventListener
-        {
-            public readonly ConcurrentQueue<EventWrittenEventArgs> Events = new ConcurrentQueue<EventWrittenEventArgs>();
-            public TelemetryListener()
-            {
-                foreach (EventSource source in EventSource.GetSources())
-                    OnEventSourceCreated(source);
-            }
-            protected override void OnEventSourceCreated(EventSource source)
-            {
-                if (source.Name == PccTelemetryManager.PCC_TELEMETRY_EVENT_SOURCE_NAME)
-                    EnableEvents(source, EventLevel.Verbose, EventKeywords.All);
-            }
-            protected override void OnEventWritten(EventWrittenEventArgs e) => Events.Enqueue(e);
-        }
-
-        private static object Field(EventWrittenEventArgs e, string name) => e.Payload[e.PayloadNames.IndexOf(name)];
-
         [Fact]
         public void TelemetryOfAPassedPeriodIsWrittenWithFirmwareStateAndMarked()
         {
@@ -170,19 +152,19 @@ namespace SurfaceMLService.Tests
             seeded.Save(Path.Combine(folder, "SmlsDataStore.db"));
 
             using ServiceHost service = new ServiceHost(folder);
-            using TelemetryListener listener = new TelemetryListener();
+            using SourceListener listener = new SourceListener(PccTelemetryManager.PCC_TELEMETRY_EVENT_SOURCE_NAME);
             ServiceHost.Field<PccTelemetryManager>(Source(service), "pccTelemetryManager").TriggerImmediateTelemetryBuild();
             Assert.True(Wait.Until(() => Count(service.Store, PccDataManager.PCC_TELEMETRY_PUSH_MARKER_GUID) == 2));
 
             EventWrittenEventArgs general = listener.Events.Single(e => e.EventName == "PccTelemetryGeneral");
-            Assert.True((bool)Field(general, "pccIsEnabled"));
-            Assert.False((bool)Field(general, "pccIsPaused"));
-            var period = (IDictionary<string, object>)((IEnumerable<object>)Field(general, "pccEvaluationPeriodData")).Single();
+            Assert.True((bool)SourceListener.Field(general, "pccIsEnabled"));
+            Assert.False((bool)SourceListener.Field(general, "pccIsPaused"));
+            var period = (IDictionary<string, object>)((IEnumerable<object>)SourceListener.Field(general, "pccEvaluationPeriodData")).Single();
             Assert.Equal(lastPush, (DateTime)period["periodStartTimeUtc"]);
             Assert.Equal(8, ((IEnumerable<object>)period["modelAccuracyData"]).Count());
 
             EventWrittenEventArgs extended = listener.Events.Single(e => e.EventName == "PccTelemetryExtended");
-            var extendedPeriod = (IDictionary<string, object>)((IEnumerable<object>)Field(extended, "extendedTelemetryPeriodData")).Single();
+            var extendedPeriod = (IDictionary<string, object>)((IEnumerable<object>)SourceListener.Field(extended, "extendedTelemetryPeriodData")).Single();
             var prediction = (IDictionary<string, object>)((IEnumerable<object>)extendedPeriod["modelPredictionData"]).Single();
             Assert.Equal(original.AddHours(-20), (DateTime)prediction["predictionCreationTimeUtc"]);
             var models = ((IEnumerable<object>)prediction["modelEvaluationData"]).Cast<IDictionary<string, object>>().ToList();

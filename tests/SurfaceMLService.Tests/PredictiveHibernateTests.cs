@@ -142,24 +142,6 @@ namespace SurfaceMLService.Tests
             Assert.Equal(2, Count(store, PredictiveHibernateDataManager.PREDICTIVE_HIBERNATE_LAST_EVALUATION_ANALYZED_MARKER_GUID));
         }
 
-        private sealed class TelemetryListener : EventListener
-        {
-            public readonly ConcurrentQueue<EventWrittenEventArgs> Events = new ConcurrentQueue<EventWrittenEventArgs>();
-            private readonly string sourceName;
-            public TelemetryListener(string sourceName)
-            {
-                this.sourceName = sourceName;
-                foreach (EventSource source in EventSource.GetSources())
-                    OnEventSourceCreated(source);
-            }
-            protected override void OnEventSourceCreated(EventSource source)
-            {
-                if (sourceName != null && source.Name == sourceName)
-                    EnableEvents(source, EventLevel.Verbose, EventKeywords.All);
-            }
-            protected override void OnEventWritten(EventWrittenEventArgs e) => Events.Enqueue(e);
-        }
-
         [Fact]
         public void TelemetryOfAPassedPeriodIsWrittenAndMarked()
         {
@@ -169,7 +151,7 @@ namespace SurfaceMLService.Tests
                 Id = PredictiveHibernateDataManager.PREDICTIVE_HIBERNATE_TELEMETRY_PUSH_MARKER_GUID,
                 Timestamp = lastPush,
             }));
-            using TelemetryListener listener = new TelemetryListener(PredictiveHibernateTelemetryManager.PREDICTIVE_HIBERNATE_TELEMETRY_EVENT_SOURCE_NAME);
+            using SourceListener listener = new SourceListener(PredictiveHibernateTelemetryManager.PREDICTIVE_HIBERNATE_TELEMETRY_EVENT_SOURCE_NAME);
             PredictiveHibernateTelemetryManager telemetry = ServiceHost.Field<PredictiveHibernateTelemetryManager>(Source(service), "phTelemetryManager");
 
             TimedEventProcessor uploader = ServiceHost.Field<TimedEventProcessor>(telemetry, "telemetryCacheUploader");
@@ -183,8 +165,8 @@ namespace SurfaceMLService.Tests
 
             EventWrittenEventArgs general = listener.Events.Single(e => e.EventName == "General");
             DateTime created = service.Store.Read(Worker.SMLS_DATASTORE_CREATION_MARKER_GUID).Cast<DataPoint>().Single().Timestamp;
-            Assert.Equal(created, (DateTime)general.Payload[general.PayloadNames.IndexOf("dataStoreCreationTimeUtc")]);
-            var periods = (IEnumerable<object>)general.Payload[general.PayloadNames.IndexOf("evaluationPeriodData")];
+            Assert.Equal(created, (DateTime)SourceListener.Field(general, "dataStoreCreationTimeUtc"));
+            var periods = (IEnumerable<object>)SourceListener.Field(general, "evaluationPeriodData");
             var period = (IDictionary<string, object>)periods.Single();
             Assert.Equal(lastPush, (DateTime)period["periodStartTimeUtc"]);
             Assert.Equal(lastPush.AddDays(1), (DateTime)period["periodEndTimeUtc"]);

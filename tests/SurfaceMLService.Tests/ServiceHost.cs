@@ -7,8 +7,6 @@ using SurfaceMLService;
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Diagnostics.Tracing;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using Xunit;
 using Record = LadybugCore.Model.Record;
@@ -32,7 +30,7 @@ namespace SurfaceMLService.Tests
             {
                 "--DataFolder", DataFolder,
                 "--Ladybug:Address", "127.0.0.1",
-                "--Ladybug:Port", (ladybugPort == 0 ? FreePort() : ladybugPort).ToString(),
+                "--Ladybug:Port", (ladybugPort == 0 ? LadybugCore.Tests.Wait.FreePort() : ladybugPort).ToString(),
             }).Build();
             host.StartAsync().GetAwaiter().GetResult();
         }
@@ -63,15 +61,6 @@ namespace SurfaceMLService.Tests
             store.Create(points.Cast<Record>().ToList());
             store.Save(Path.Combine(dataFolder, "SmlsDataStore.db"));
             return dataFolder;
-        }
-
-        public static int FreePort()
-        {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
 
         /// <summary>
@@ -121,5 +110,34 @@ namespace SurfaceMLService.Tests
             Trace.Listeners.Remove(this);
             base.Dispose(disposing);
         }
+    }
+
+    /// <summary>
+    /// Receives the events of the event sources of one name, those there now and those made later.
+    /// </summary>
+    public sealed class SourceListener : EventListener
+    {
+        public readonly ConcurrentQueue<EventWrittenEventArgs> Events = new ConcurrentQueue<EventWrittenEventArgs>();
+        private readonly string sourceName;
+
+        public SourceListener(string sourceName)
+        {
+            this.sourceName = sourceName;
+            foreach (EventSource source in EventSource.GetSources())
+                OnEventSourceCreated(source);
+        }
+
+        protected override void OnEventSourceCreated(EventSource source)
+        {
+            if (sourceName != null && source.Name == sourceName)
+                EnableEvents(source, EventLevel.Verbose, EventKeywords.All);
+        }
+
+        protected override void OnEventWritten(EventWrittenEventArgs e) => Events.Enqueue(e);
+
+        /// <summary>
+        /// A payload field of an event, by name.
+        /// </summary>
+        public static object Field(EventWrittenEventArgs e, string name) => e.Payload[e.PayloadNames.IndexOf(name)];
     }
 }
