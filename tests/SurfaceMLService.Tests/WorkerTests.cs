@@ -1,6 +1,8 @@
 using LadybugCore.Model;
 using LadybugCore.Tests;
+using LadybugCore.Services;
 using SurfaceMLService.Pcc;
+using SurfaceMLService.Utilities;
 using Xunit;
 
 namespace SurfaceMLService.Tests
@@ -27,6 +29,30 @@ namespace SurfaceMLService.Tests
             var savedAgain = second.Stop();
             Assert.Equal(marker.Timestamp, ((DataPoint)savedAgain.Read(Worker.SMLS_DATASTORE_CREATION_MARKER_GUID).Single()).Timestamp);
             Directory.Delete(service.DataFolder, true);
+        }
+
+        [Fact]
+        public void MaintenanceDropsExpiredPointsKeepsTheCreationMarkerAndSaves()
+        {
+            DateTime expired = DateTime.UtcNow.AddDays(-30), kept = DateTime.UtcNow.AddDays(-10);
+            using ServiceHost service = new ServiceHost(ServiceHost.Seed(
+                new DataPoint { Id = Worker.SMLS_DATASTORE_CREATION_MARKER_GUID, Timestamp = expired },
+                new DataPoint { Id = RequestData.POWER_BROADCAST_MONITOR_STATUS, Val = 0, Timestamp = expired },
+                new DataPoint { Id = RequestData.POWER_BROADCAST_MONITOR_STATUS, Val = 1, Timestamp = kept }));
+            string file = Path.Combine(service.DataFolder, "SmlsDataStore.db");
+
+            ServiceHost.Field<TimedEventProcessor>(service.Worker, "dataStoreMaintenance").TriggerAction();
+
+            Assert.True(Wait.Until(() =>
+            {
+                DataStore saved = new DataStore(file);
+                saved.Load();
+                return saved.Read(RequestData.POWER_BROADCAST_MONITOR_STATUS).Cast<DataPoint>().Min(p => p.Timestamp) == kept;
+            }));
+            DataStore saved = new DataStore(file);
+            saved.Load();
+            Assert.Equal(expired, saved.Read(Worker.SMLS_DATASTORE_CREATION_MARKER_GUID).Cast<DataPoint>().Single().Timestamp);
+            Assert.Equal(2, saved.Read(RequestData.POWER_BROADCAST_MONITOR_STATUS).Count());
         }
     }
 }

@@ -140,7 +140,7 @@ namespace SurfaceMLService
         /// <summary>
         /// Drops the data points past the retention (the creation marker stays) and saves the data store.
         /// </summary>
-        public void MaintainDataStore()
+        private void MaintainDataStore()
         {
             if (dataStore == null)
                 return;
