@@ -113,11 +113,8 @@ namespace Microsoft.Diagnostics.Tracing.Session
 
         public TraceEventSession(string sessionName, TraceEventSessionOptions options)
         {
-            SessionName = sessionName;
             sessions[this] = 0;
         }
-
-        public string SessionName { get; }
 
         public TraceEventDispatcher Source { get; } = new TraceEventDispatcher();
 
