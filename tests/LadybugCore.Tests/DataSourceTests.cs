@@ -24,6 +24,7 @@ namespace LadybugCore.Tests
                 Server.ReceivedRecord += (records, client) => { foreach (Record r in records) Received.Enqueue(r); };
                 Server.Start();
                 Client = new DataClient("127.0.0.1", Server.Port);
+                Client.Start();
                 Assert.True(Wait.Until(() => Client.Connected));
             }
 

@@ -22,6 +22,8 @@ namespace LadybugCore.Tests
             server.Start();
 
             DataClient first = new DataClient("127.0.0.1", server.Port), second = new DataClient("127.0.0.1", server.Port);
+            first.Start();
+            second.Start();
             ConcurrentQueue<Record> atFirst = new ConcurrentQueue<Record>(), atSecond = new ConcurrentQueue<Record>();
             first.ReceivedRecord += records => { foreach (Record r in records) atFirst.Enqueue(r); };
             second.ReceivedRecord += records => { foreach (Record r in records) atSecond.Enqueue(r); };
@@ -57,6 +59,7 @@ namespace LadybugCore.Tests
         {
             int port = Wait.FreePort();
             using DataClient client = new DataClient("127.0.0.1", port);
+            client.Start();
             client.Write(new DataPoint { Id = RequestData.SMLS, Log = "dropped" });
             Assert.False(client.Connected);
 
@@ -86,6 +89,7 @@ namespace LadybugCore.Tests
             TestSource remote = new TestSource(remoteId, remoteStore, remoteMeta, client);
             TestSource local = new TestSource(localId, new DataStore(), new DataStore());
             manager.RegisterDataSources(local);
+            client.Start();
 
             // on connect the manager asks for descriptors; what arrives lands in the stores for its type
             Assert.True(Wait.Until(() => dsStore.Where(r => r is CommandDescriptor).Any()));

@@ -48,6 +48,7 @@ namespace LadybugCore.Tests
             new ServerDataService(server, new Translator(), new List<IObservable<object>> { observable });
             server.Start();
             using DataClient client = new DataClient("127.0.0.1", server.Port);
+            client.Start();
             ConcurrentQueue<Record> atClient = new ConcurrentQueue<Record>();
             client.ReceivedRecord += records => { foreach (Record r in records) atClient.Enqueue(r); };
             Assert.True(Wait.Until(() => client.Connected));

@@ -52,6 +52,7 @@ namespace SurfaceMLService.Tests
             // the data the sources publish
             SurfaceMLService.Utilities.Win32API.SendPowerSettingChange(SurfaceMLService.Utilities.Win32API.GUID_GLOBAL_USER_PRESENCE, 1);
             Assert.True(Wait.Until(() => ladybug.Data.Read(DataSourceLib.WindowsEventDataSource.POWER_BROADCAST_GLOBAL_USER_PRESENCE).Cast<DataPoint>().Any(p => p.Val == 1)));
+            ServiceHost.Field<Pcc.PccModelEvaluator>(ServiceHost.Field<PccDataSource>(service.Worker, "pccDataSource"), "modelEvaluator").TriggerImmediateModelEvaluation();
             Assert.True(Wait.Until(() => ladybug.Data.Read(Pcc.PccDataManager.PCC_FW_PREDICTIONS_SENT_GUID).Any()));
 
             // the service's traces, as SMLS log points and as events of its EventSource

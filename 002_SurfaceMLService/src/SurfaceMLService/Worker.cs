@@ -119,6 +119,9 @@ namespace SurfaceMLService
             }
 
             dataStoreMaintenance = new TimedEventProcessor(MaintainDataStore, "Worker-DataStoreMaintenance", false, DATASTORE_SAVE_PERIOD_MS);
+
+            // the data sources listen to the client now: the Ladybug tool's descriptor request reaches them all
+            client.Start();
         }
 
         private void PowerBroadcast(int eventType)

@@ -8,8 +8,8 @@ using System.Threading;
 namespace LadybugCore.Utilities
 {
     /// <summary>
-    /// TCP client to a Ladybug DataServer. Connects in the background and again whenever the server comes back;
-    /// what is written while no server is there is dropped.
+    /// TCP client to a Ladybug DataServer. Once started it connects in the background, and again whenever the server
+    /// comes back; what is written while no server is there is dropped.
     /// </summary>
     public class DataClient : IDisposable
     {
@@ -20,6 +20,7 @@ namespace LadybugCore.Utilities
         private TcpClient tcpClient;
         private NetworkStream stream;
         private volatile bool disposed;
+        private bool started;
 
         public event Action<IList<Record>> ReceivedRecord;
 
@@ -27,6 +28,20 @@ namespace LadybugCore.Utilities
         {
             this.address = address;
             this.port = port;
+        }
+
+        /// <summary>
+        /// Starts connecting; call it once the handlers of ReceivedRecord are registered, as a server
+        /// asks a new client for its descriptors at once.
+        /// </summary>
+        public void Start()
+        {
+            lock (writeLock)
+            {
+                if (started)
+                    return;
+                started = true;
+            }
             new Thread(Run) { IsBackground = true, Name = "DataClient " + address + ":" + port }.Start();
         }
 
