@@ -24,7 +24,6 @@ namespace SurfaceMLService.Devices
             public byte featureEnabled;
         }
 
-        public static bool Available { get; set; } = true;
         public static ProductIdType ProductId { get; set; } = ProductIdType.ProductIdType912Qul;
         public static TcBatteryData_PccExtInfo PccExtInfo { get; set; } = new TcBatteryData_PccExtInfo { featureSupported = 1, featureEnabled = 1 };
         public static bool AcceptPccPredictionUpdate { get; set; } = true;
@@ -35,18 +34,18 @@ namespace SurfaceMLService.Devices
         public static bool TcSamCmd_GetProductInfo(TargetId target, ref ProductInfo productInfo)
         {
             productInfo.ProductId = ProductId;
-            return Available;
+            return true;
         }
 
         public static bool TcBatteryCmd_GetPccExtInfo(TargetId target, ref TcBatteryData_PccExtInfo pccExtInfo)
         {
             pccExtInfo = PccExtInfo;
-            return Available;
+            return true;
         }
 
         public static bool TcBatteryCmd_PccPredictionUpdate(TargetId target, byte[] predictions, int offsetCount)
         {
-            if (!Available || !AcceptPccPredictionUpdate)
+            if (!AcceptPccPredictionUpdate)
                 return false;
             LastPccPredictionUpdate = predictions.ToArray();
             return true;
@@ -55,7 +54,7 @@ namespace SurfaceMLService.Devices
         public static bool TcBatteryCmd_GetProtectionStatus(TargetId target, ref ushort protectionStatus)
         {
             protectionStatus = ProtectionStatus;
-            return Available;
+            return true;
         }
 
         /// <summary>
@@ -66,7 +65,7 @@ namespace SurfaceMLService.Devices
             Battery.PsuTransitionEvent[] cache = new Battery.PsuTransitionEvent[psuTransitionEvents.PsuEventCache.Length()];
             PsuTransitions.Take(cache.Length).ToArray().CopyTo(cache, 0);
             psuTransitionEvents.PsuEventCache.PsuEventCache = cache;
-            return Available;
+            return true;
         }
     }
 }

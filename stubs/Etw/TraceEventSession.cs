@@ -10,11 +10,6 @@ namespace Microsoft.Diagnostics.Tracing
 {
     public enum TraceEventLevel
     {
-        Always = 0,
-        Critical = 1,
-        Error = 2,
-        Warning = 3,
-        Informational = 4,
         Verbose = 5,
     }
 
@@ -103,7 +98,6 @@ namespace Microsoft.Diagnostics.Tracing.Session
     public enum TraceEventSessionOptions
     {
         Create = 1,
-        Attach = 2,
     }
 
     public class TraceEventSession : IDisposable

@@ -8,7 +8,6 @@ namespace Microsoft.Diagnostics.Telemetry.Internal
     [Flags]
     public enum PartA_PrivTags : ulong
     {
-        None = 0,
         ProductAndServicePerformance = 0x0000000001000000,
     }
 }

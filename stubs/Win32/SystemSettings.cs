@@ -6,21 +6,15 @@ namespace SurfaceMLService.Utilities
 {
     public static class SystemSettings
     {
-        public static string ProductName { get; set; } = "Surface Laptop 7th Edition";
-        public static string ProductLine { get; set; } = "Surface";
-        public static bool EnergySaverActive { get; set; } = false;
-        public static bool Commercial { get; set; } = false;
-        public static bool Educational { get; set; } = false;
+        public static string GetProductName() => "Surface Laptop 7th Edition";
 
-        public static string GetProductName() => ProductName;
+        public static string GetProductLine() => "Surface";
 
-        public static string GetProductLine() => ProductLine;
+        public static bool IsEnergySaverActive() => false;
 
-        public static bool IsEnergySaverActive() => EnergySaverActive;
+        public static bool IsDeviceCommercial() => false;
 
-        public static bool IsDeviceCommercial() => Commercial;
-
-        public static bool IsDeviceEducational() => Educational;
+        public static bool IsDeviceEducational() => false;
 
         public static SYSTEM_POWER_CONDITION GetCurrentAcDcStatus()
         {

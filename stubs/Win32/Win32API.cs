@@ -12,7 +12,6 @@ namespace SurfaceMLService.Utilities
         {
             PoAc = 0,
             PoDc = 1,
-            PoHot = 2,
         }
 
         public enum MonitorPowerStatus
@@ -25,7 +24,6 @@ namespace SurfaceMLService.Utilities
         {
             PowerUserPresent = 0,
             PowerUserNotPresent = 1,
-            PowerUserInactive = 2,
         }
 
         // power-setting notifications (POWERBROADCAST_SETTING.PowerSetting)
@@ -46,10 +44,6 @@ namespace SurfaceMLService.Utilities
         private static event Action<int> powerBroadcast;
 
         public static Guid ActiveScheme { get; private set; } = new Guid("381b4222-f694-41f0-9685-ff5bb260df2e");
-
-        public static bool AudioActive { get; set; } = false;
-
-        public static bool HibernateAvailable { get; set; } = true;
 
         static Win32API()
         {
@@ -79,12 +73,12 @@ namespace SurfaceMLService.Utilities
 
         public static bool IsAudioActive()
         {
-            return AudioActive;
+            return false;
         }
 
         public static bool IsHibernateAvailable()
         {
-            return HibernateAvailable;
+            return true;
         }
 
         /// <summary>

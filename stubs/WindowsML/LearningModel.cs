@@ -57,7 +57,7 @@ namespace Microsoft.AI.MachineLearning
                 foreach (DisposableNamedOnnxValue result in results)
                     outputs[result.Name] = ToOutput(result);
             }
-            return new LearningModelEvaluationResult(correlationId, outputs);
+            return new LearningModelEvaluationResult(outputs);
         }
 
         private static object ToOutput(NamedOnnxValue value)
@@ -70,9 +70,9 @@ namespace Microsoft.AI.MachineLearning
                     return new Dictionary<long, float>(value.AsDictionary<long, float>());
                 default:
                     if (value.Value is Microsoft.ML.OnnxRuntime.Tensors.Tensor<long> longs)
-                        return new TensorInt64Bit(longs.ToArray(), longs.Dimensions.ToArray());
+                        return TensorInt64Bit.CreateFromArray(longs.Dimensions.ToArray().Select(d => (long)d), longs.ToArray());
                     if (value.Value is Microsoft.ML.OnnxRuntime.Tensors.Tensor<float> floats)
-                        return new TensorFloat(floats.ToArray(), floats.Dimensions.ToArray());
+                        return TensorFloat.CreateFromArray(floats.Dimensions.ToArray().Select(d => (long)d), floats.ToArray());
                     throw new NotSupportedException("Output type not supported: " + value.Name);
             }
         }
@@ -102,12 +102,10 @@ namespace Microsoft.AI.MachineLearning
 
     public sealed class LearningModelEvaluationResult
     {
-        public string CorrelationId { get; }
         public IReadOnlyDictionary<string, object> Outputs { get; }
 
-        internal LearningModelEvaluationResult(string correlationId, IReadOnlyDictionary<string, object> outputs)
+        internal LearningModelEvaluationResult(IReadOnlyDictionary<string, object> outputs)
         {
-            CorrelationId = correlationId;
             Outputs = outputs;
         }
     }

@@ -39,15 +39,13 @@ namespace Microsoft.AI.MachineLearning
 
     public sealed class TensorFloat : TensorBase<float>
     {
-        internal TensorFloat(float[] data, IEnumerable<long> shape) : base(data, shape) { }
-        internal TensorFloat(float[] data, int[] shape) : base(data, shape.Select(d => (long)d)) { }
+        private TensorFloat(float[] data, IEnumerable<long> shape) : base(data, shape) { }
         public static TensorFloat CreateFromArray(IEnumerable<long> shape, float[] data) => new TensorFloat(data, shape);
     }
 
     public sealed class TensorInt64Bit : TensorBase<long>
     {
-        internal TensorInt64Bit(long[] data, IEnumerable<long> shape) : base(data, shape) { }
-        internal TensorInt64Bit(long[] data, int[] shape) : base(data, shape.Select(d => (long)d)) { }
+        private TensorInt64Bit(long[] data, IEnumerable<long> shape) : base(data, shape) { }
         public static TensorInt64Bit CreateFromArray(IEnumerable<long> shape, long[] data) => new TensorInt64Bit(data, shape);
     }
 

@@ -24,7 +24,7 @@ namespace SurfaceMLService
         private const int DATASTORE_SAVE_PERIOD_MS = 15 * 60 * 1000;
 
         // data is kept as long as PCC's oldest input reaches back (15 days), with a day of margin
-        public static readonly TimeSpan DATA_RETENTION = TimeSpan.FromDays(16);
+        private static readonly TimeSpan DATA_RETENTION = TimeSpan.FromDays(16);
 
         private readonly ILogger<Worker> logger;
         private readonly IConfiguration configuration;

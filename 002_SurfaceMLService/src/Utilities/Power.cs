@@ -9,7 +9,6 @@ namespace SurfaceMLService.Utilities
         {
             UserPresent = 0,
             UserNotPresent = 1,
-            UserInactive = 2,
         }
     }
 }
