@@ -46,7 +46,9 @@ namespace SurfaceMLService.Devices
         public static bool TcBatteryCmd_PccPredictionUpdate(TargetId target, byte[] predictions, int offsetCount)
         {
             if (!AcceptPccPredictionUpdate)
+            {
                 return false;
+            }
             LastPccPredictionUpdate = predictions.ToArray();
             return true;
         }

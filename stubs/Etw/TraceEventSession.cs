@@ -78,7 +78,9 @@ namespace Microsoft.Diagnostics.Tracing
             try
             {
                 foreach (TraceEvent traceEvent in queue.GetConsumingEnumerable(stop.Token))
+                {
                     Dynamic.Dispatch(traceEvent);
+                }
             }
             catch (OperationCanceledException)
             {
@@ -126,7 +128,9 @@ namespace Microsoft.Diagnostics.Tracing.Session
             foreach (TraceEventSession session in sessions.Keys)
             {
                 if (session.providers.ContainsKey(providerGuid))
+                {
                     session.Source.Enqueue(traceEvent);
+                }
             }
         }
 

@@ -6,15 +6,30 @@ namespace SurfaceMLService.Utilities
 {
     public static class SystemSettings
     {
-        public static string GetProductName() => "Surface Laptop 7th Edition";
+        public static string GetProductName()
+        {
+            return "Surface Laptop 7th Edition";
+        }
 
-        public static string GetProductLine() => "Surface";
+        public static string GetProductLine()
+        {
+            return "Surface";
+        }
 
-        public static bool IsEnergySaverActive() => false;
+        public static bool IsEnergySaverActive()
+        {
+            return false;
+        }
 
-        public static bool IsDeviceCommercial() => false;
+        public static bool IsDeviceCommercial()
+        {
+            return false;
+        }
 
-        public static bool IsDeviceEducational() => false;
+        public static bool IsDeviceEducational()
+        {
+            return false;
+        }
 
         public static SYSTEM_POWER_CONDITION GetCurrentAcDcStatus()
         {

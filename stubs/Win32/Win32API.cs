@@ -43,7 +43,7 @@ namespace SurfaceMLService.Utilities
         private static readonly ConcurrentDictionary<Guid, Action<int>> powerSettingHandlers = new ConcurrentDictionary<Guid, Action<int>>();
         private static event Action<int> powerBroadcast;
 
-        public static Guid ActiveScheme { get; private set; } = new Guid("381b4222-f694-41f0-9685-ff5bb260df2e");
+        private static Guid ActiveScheme { get; set; } = new Guid("381b4222-f694-41f0-9685-ff5bb260df2e");
 
         static Win32API()
         {
@@ -55,7 +55,9 @@ namespace SurfaceMLService.Utilities
         public static uint PowerReadDCValueIndex(IntPtr RootPowerKey, ref Guid SchemeGuid, ref Guid SubGroupOfPowerSettingsGuid, ref Guid PowerSettingGuid, out uint AcValueIndex)
         {
             if (dcValues.TryGetValue((SchemeGuid, SubGroupOfPowerSettingsGuid, PowerSettingGuid), out AcValueIndex))
+            {
                 return ERROR_SUCCESS;
+            }
             return ERROR_FILE_NOT_FOUND;
         }
 
@@ -113,7 +115,9 @@ namespace SurfaceMLService.Utilities
         public static void SendPowerSettingChange(Guid powerSetting, int data)
         {
             if (powerSettingHandlers.TryGetValue(powerSetting, out Action<int> handler))
+            {
                 handler?.Invoke(data);
+            }
         }
 
         /// <summary>

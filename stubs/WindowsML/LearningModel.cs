@@ -55,7 +55,9 @@ namespace Microsoft.AI.MachineLearning
             using (IDisposableReadOnlyCollection<DisposableNamedOnnxValue> results = session.Run(inputs))
             {
                 foreach (DisposableNamedOnnxValue result in results)
+                {
                     outputs[result.Name] = ToOutput(result);
+                }
             }
             return new LearningModelEvaluationResult(outputs);
         }
@@ -70,9 +72,13 @@ namespace Microsoft.AI.MachineLearning
                     return new Dictionary<long, float>(value.AsDictionary<long, float>());
                 default:
                     if (value.Value is Microsoft.ML.OnnxRuntime.Tensors.Tensor<long> longs)
+                    {
                         return TensorInt64Bit.CreateFromArray(longs.Dimensions.ToArray().Select(d => (long)d), longs.ToArray());
+                    }
                     if (value.Value is Microsoft.ML.OnnxRuntime.Tensors.Tensor<float> floats)
+                    {
                         return TensorFloat.CreateFromArray(floats.Dimensions.ToArray().Select(d => (long)d), floats.ToArray());
+                    }
                     throw new NotSupportedException("Output type not supported: " + value.Name);
             }
         }

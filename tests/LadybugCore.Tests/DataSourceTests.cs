@@ -21,11 +21,13 @@ namespace LadybugCore.Tests
 
             public Link()
             {
+                bool connected = false;
                 Server.ReceivedRecord += (records, client) => { foreach (Record r in records) Received.Enqueue(r); };
+                Server.RegisterConnectHandler((s, c) => connected = true);
                 Server.Start();
                 Client = new DataClient("127.0.0.1", Server.Port);
                 Client.Start();
-                Assert.True(Wait.Until(() => Client.Connected));
+                Assert.True(Wait.Until(() => connected));
             }
 
             public void Dispose()

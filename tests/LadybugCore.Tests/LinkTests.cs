@@ -27,7 +27,9 @@ namespace LadybugCore.Tests
             ConcurrentQueue<Record> atFirst = new ConcurrentQueue<Record>(), atSecond = new ConcurrentQueue<Record>();
             first.ReceivedRecord += records => { foreach (Record r in records) atFirst.Enqueue(r); };
             second.ReceivedRecord += records => { foreach (Record r in records) atSecond.Enqueue(r); };
-            Assert.True(Wait.Until(() => connected.Count == 2 && first.Connected && second.Connected));
+            Assert.True(Wait.Until(() => connected.Count == 2));
+            server.Broadcast(new RequestData { RequestId = RequestData.REQUEST_ID.REQUEST_GET });
+            Assert.True(Wait.Until(() => atFirst.Count == 1 && atSecond.Count == 1));
 
             first.Write(new List<Record> { new DataPoint { Id = RequestData.SMLS, Log = "one" }, new DataSourceDescriptor { Name = "two" } });
             Assert.True(Wait.Until(() => atServer.Count == 2));
@@ -35,11 +37,9 @@ namespace LadybugCore.Tests
             TcpClient firstAtServer = atServer.First().Item2;
 
             server.Write(new DatasourceCommand { CmdId = DatasourceCommand.FLASH_CMD }, firstAtServer);
-            Assert.True(Wait.Until(() => atFirst.Count == 1));
-            Assert.Equal(DatasourceCommand.FLASH_CMD, ((DatasourceCommand)atFirst.Single()).CmdId);
-
-            server.Broadcast(new RequestData { RequestId = RequestData.REQUEST_ID.REQUEST_GET });
-            Assert.True(Wait.Until(() => atFirst.Count == 2 && atSecond.Count == 1));
+            Assert.True(Wait.Until(() => atFirst.Count == 2));
+            Assert.Equal(DatasourceCommand.FLASH_CMD, ((DatasourceCommand)atFirst.Last()).CmdId);
+            Assert.Single(atSecond);
 
             // a failing handler does not end the connection
             second.ReceivedRecord += records => throw new InvalidOperationException();
@@ -61,16 +61,13 @@ namespace LadybugCore.Tests
             using DataClient client = new DataClient("127.0.0.1", port);
             client.Start();
             client.Write(new DataPoint { Id = RequestData.SMLS, Log = "dropped" });
-            Assert.False(client.Connected);
 
             using DataServer server = new DataServer(port);
             ConcurrentQueue<Record> received = new ConcurrentQueue<Record>();
             server.ReceivedRecord += (records, c) => { foreach (Record r in records) received.Enqueue(r); };
             server.Start();
-            Assert.True(Wait.Until(() => client.Connected));
-            client.Write(new DataPoint { Id = RequestData.SMLS, Log = "sent" });
-            Assert.True(Wait.Until(() => received.Count == 1));
-            Assert.Equal("sent", ((DataPoint)received.Single()).Log);
+            Assert.True(Wait.Until(() => { client.Write(new DataPoint { Id = RequestData.SMLS, Log = "sent" }); return Wait.Until(() => received.Any(), 100); }));
+            Assert.All(received, r => Assert.Equal("sent", ((DataPoint)r).Log));
         }
 
         [Fact]

@@ -51,14 +51,12 @@ namespace LadybugCore.Tests
             client.Start();
             ConcurrentQueue<Record> atClient = new ConcurrentQueue<Record>();
             client.ReceivedRecord += records => { foreach (Record r in records) atClient.Enqueue(r); };
-            Assert.True(Wait.Until(() => client.Connected));
+            Assert.True(Wait.Until(() => { observable.Observer.OnNext("observed"); return Wait.Until(() => atClient.Any(), 100); }));
+            Assert.Equal("observed", ((DataPoint)atClient.First()).Log);
 
             client.Write(new List<Record> { new DataPoint { Id = RequestData.SMLS, Log = "kept" }, new DataSourceDescriptor { Id = RequestData.SMLS } });
             Assert.True(Wait.Until(() => store.Read(RequestData.SMLS).Any()));
             Assert.IsType<DataPoint>(store.Read(RequestData.SMLS).Single());
-
-            Assert.True(Wait.Until(() => { observable.Observer.OnNext("observed"); return Wait.Until(() => atClient.Any(), 100); }));
-            Assert.Equal("observed", ((DataPoint)atClient.First()).Log);
         }
 
         [Fact]
@@ -104,6 +102,7 @@ namespace LadybugCore.Tests
             string line = "pen log " + Guid.NewGuid();
             store.Create(new DataPoint { Id = RequestData.PENTOUCH, Log = line, Timestamp = DateTime.Now });
             Assert.True(Wait.Until(() => File.Exists(file) && File.ReadAllText(file).Contains(line)));
+            File.Delete(file);
         }
     }
 }

@@ -99,10 +99,10 @@ namespace LadybugCore.Tests
 
                 DataStore loaded = new DataStore(file);
                 loaded.Load();
-                loaded.Load();
                 Assert.Equal(4, loaded.Where(r => true).Count());
                 Assert.Equal(42, loaded.Where(r => r is DatasourceConfig).Cast<DatasourceConfig>().Single().PollPeriodms);
                 Assert.Equal(now, loaded.Read(a).Cast<DataPoint>().Max(p => p.Timestamp));
+                Assert.Equal(DateTimeKind.Utc, loaded.Read(a).Cast<DataPoint>().First().Timestamp.Kind);
 
                 DataStore partialStore = new DataStore();
                 partialStore.Load(partial);

@@ -45,9 +45,17 @@ namespace SurfaceMLService.Tests
 
             Assert.True(Wait.Until(() =>
             {
-                DataStore saved = new DataStore(file);
-                saved.Load();
-                return saved.Read(RequestData.POWER_BROADCAST_MONITOR_STATUS).Cast<DataPoint>().Min(p => p.Timestamp) == kept;
+                // the file is locked or partly written while the Worker saves
+                try
+                {
+                    DataStore saved = new DataStore(file);
+                    saved.Load();
+                    return saved.Read(RequestData.POWER_BROADCAST_MONITOR_STATUS).Cast<DataPoint>().Min(p => p.Timestamp) == kept;
+                }
+                catch (Exception)
+                {
+                    return false;
+                }
             }));
             DataStore saved = new DataStore(file);
             saved.Load();

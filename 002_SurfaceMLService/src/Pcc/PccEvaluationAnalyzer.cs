@@ -73,7 +73,8 @@ namespace SurfaceMLService.Pcc
             var allPsuData = pccData.GetAllPsuStatuses();
             var orderedPsuStatuses = allPsuData.OrderBy(r => r.Timestamp).ToList();
 
-            //analysis each output with data; the periods that ended up to lastEvaluationAnalyzedTime were analysed before
+            //analysis each output with data
+            //the periods that ended up to lastEvaluationAnalyzedTime were analysed before
             var analyzedUntil = lastEvaluationAnalyzedTime;
             foreach (var eventOutput in orderedOutputsWithData)
             {

@@ -146,7 +146,9 @@ namespace SurfaceMLService
         private void MaintainDataStore()
         {
             if (dataStore == null)
+            {
                 return;
+            }
             dataStore.RemoveExpiredDataPoints(DateTime.UtcNow - DATA_RETENTION,
                 dataStore.ReadCache().Keys.Where(id => id != SMLS_DATASTORE_CREATION_MARKER_GUID).ToList());
             dataStore.Save(dataStoreFile);
@@ -169,7 +171,9 @@ namespace SurfaceMLService
             dataStore?.Save(dataStoreFile);
             metaStore?.Save(metaStoreFile);
             foreach (TraceListener listener in traceListeners)
+            {
                 Trace.Listeners.Remove(listener);
+            }
             client?.Dispose();
         }
     }

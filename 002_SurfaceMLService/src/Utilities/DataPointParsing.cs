@@ -19,7 +19,9 @@ namespace SurfaceMLService.Utilities
         {
             DateTime end = periodEnd < currentTime ? periodEnd : currentTime;
             if (end <= periodStart)
+            {
                 return 0;
+            }
 
             double current = initialValue;
             DateTime since = periodStart;
@@ -32,14 +34,20 @@ namespace SurfaceMLService.Utilities
                     continue;
                 }
                 if (point.Timestamp >= end)
+                {
                     break;
+                }
                 if (current == value)
+                {
                     matched += point.Timestamp - since;
+                }
                 current = point.Val;
                 since = point.Timestamp;
             }
             if (current == value)
+            {
                 matched += end - since;
+            }
 
             return (float)(matched.TotalMilliseconds / (end - periodStart).TotalMilliseconds);
         }

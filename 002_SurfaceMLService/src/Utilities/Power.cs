@@ -8,7 +8,6 @@ namespace SurfaceMLService.Utilities
         public enum GlobalUserPresenceStates
         {
             UserPresent = 0,
-            UserNotPresent = 1,
         }
     }
 }

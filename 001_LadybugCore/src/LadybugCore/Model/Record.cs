@@ -33,6 +33,12 @@ namespace LadybugCore.Model
         private Guid id;
         private Guid parentId;
 
+        static Record()
+        {
+            // timestamps keep their DateTimeKind through protobuf
+            ProtoBuf.Meta.RuntimeTypeModel.Default.IncludeDateTimeKind = true;
+        }
+
         [ProtoMember(1)]
         public Guid Id { get => id; set => SetProperty(ref id, value); }
 
@@ -48,7 +54,9 @@ namespace LadybugCore.Model
         protected bool SetProperty<T>(ref T field, T value, [CallerMemberName] string propertyName = null, bool force = false)
         {
             if (!force && EqualityComparer<T>.Default.Equals(field, value))
+            {
                 return false;
+            }
             field = value;
             OnPropertyChanged(propertyName);
             return true;

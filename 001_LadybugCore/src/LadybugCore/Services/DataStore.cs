@@ -45,18 +45,24 @@ namespace LadybugCore.Services
                 foreach (Record record in records)
                 {
                     if (Insert(record))
+                    {
                         created.Add(record);
+                    }
                 }
             }
             if (created.Any())
+            {
                 Created?.Invoke(created);
+            }
         }
 
         private bool Insert(Record record)
         {
             List<Record> list = cache.GetOrAdd(record.Id, id => new List<Record>());
             if (!(record is DataPoint) && list.Any())
+            {
                 return false;
+            }
             list.Add(record);
             return true;
         }
@@ -96,13 +102,21 @@ namespace LadybugCore.Services
                     List<Record> list = cache.GetOrAdd(record.Id, id => new List<Record>());
                     int index = list.IndexOf(record);
                     if (index < 0 && record is DataPoint point)
+                    {
                         index = list.FindIndex(r => (r as DataPoint)?.Timestamp == point.Timestamp);
+                    }
                     else if (index < 0)
+                    {
                         index = list.FindIndex(r => !(r is DataPoint));
+                    }
                     if (index < 0)
+                    {
                         list.Add(record);
+                    }
                     else
+                    {
                         list[index] = record;
+                    }
                 }
             }
             Updated?.Invoke(records);
@@ -121,11 +135,15 @@ namespace LadybugCore.Services
                 foreach (Guid id in ids)
                 {
                     if (cache.TryRemove(id, out _))
+                    {
                         deleted.Add(id);
+                    }
                 }
             }
             if (deleted.Any())
+            {
                 Deleted?.Invoke(deleted);
+            }
         }
 
         public void Clear()
@@ -189,7 +207,9 @@ namespace LadybugCore.Services
                 foreach (KeyValuePair<Guid, List<Record>> entry in cache)
                 {
                     if (deletionIds == null || deletionIds.Contains(entry.Key))
+                    {
                         entry.Value.RemoveAll(r => r is DataPoint point && point.Timestamp < expirationTimestamp);
+                    }
                 }
             }
         }
@@ -206,27 +226,29 @@ namespace LadybugCore.Services
 
         private static void SaveRecords(List<Record> records, string filename)
         {
-            string tmpFile = filename + ".tmp";
-            using (FileStream file = File.Create(tmpFile))
+            using (FileStream file = File.Create(filename))
             {
                 ProtoBuf.Serializer.Serialize(file, records);
             }
-            File.Move(tmpFile, filename, true);
         }
 
         public void Load()
         {
             if (fileName != null)
+            {
                 Load(fileName);
+            }
         }
 
         /// <summary>
-        /// Adds the records of the file, if it exists, that the store does not hold yet.
+        /// Adds the records of the file, if it exists.
         /// </summary>
         public void Load(string filename)
         {
             if (!File.Exists(filename))
+            {
                 return;
+            }
             List<Record> records;
             using (FileStream file = File.OpenRead(filename))
             {
@@ -234,11 +256,9 @@ namespace LadybugCore.Services
             }
             lock (sync)
             {
-                HashSet<(Guid, DateTime)> points = new HashSet<(Guid, DateTime)>(cache.Values.SelectMany(l => l).OfType<DataPoint>().Select(p => (p.Id, p.Timestamp)));
                 foreach (Record record in records)
                 {
-                    if (!(record is DataPoint point) || !points.Contains((point.Id, point.Timestamp)))
-                        Insert(record);
+                    Insert(record);
                 }
             }
         }

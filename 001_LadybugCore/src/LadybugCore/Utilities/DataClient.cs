@@ -39,13 +39,13 @@ namespace LadybugCore.Utilities
             lock (writeLock)
             {
                 if (started)
+                {
                     return;
+                }
                 started = true;
             }
             new Thread(Run) { IsBackground = true, Name = "DataClient " + address + ":" + port }.Start();
         }
-
-        public bool Connected => stream != null;
 
         public void Write(Record record)
         {
@@ -57,7 +57,9 @@ namespace LadybugCore.Utilities
             lock (writeLock)
             {
                 if (stream == null)
+                {
                     return;
+                }
                 try
                 {
                     RecordStream.Write(stream, records);
@@ -74,9 +76,9 @@ namespace LadybugCore.Utilities
         {
             while (!disposed)
             {
+                TcpClient client = new TcpClient();
                 try
                 {
-                    TcpClient client = new TcpClient();
                     client.Connect(address, port);
                     lock (writeLock)
                     {
@@ -85,7 +87,9 @@ namespace LadybugCore.Utilities
                     }
                     IList<Record> records;
                     while ((records = RecordStream.Read(client.GetStream())) != null)
+                    {
                         Receive(records);
+                    }
                 }
                 catch (Exception)
                 {
@@ -95,8 +99,11 @@ namespace LadybugCore.Utilities
                 {
                     Close();
                 }
+                client.Dispose();
                 if (!disposed)
+                {
                     Thread.Sleep(RECONNECT_PERIOD_MS);
+                }
             }
         }
 

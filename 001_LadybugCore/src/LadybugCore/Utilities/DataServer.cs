@@ -49,7 +49,9 @@ namespace LadybugCore.Utilities
         public void Write(Record record, TcpClient client)
         {
             if (!clients.TryGetValue(client, out object writeLock))
+            {
                 return;
+            }
             lock (writeLock)
             {
                 try
@@ -67,7 +69,9 @@ namespace LadybugCore.Utilities
         public void Broadcast(Record record)
         {
             foreach (TcpClient client in clients.Keys)
+            {
                 Write(record, client);
+            }
         }
 
         private void Accept()
@@ -95,7 +99,9 @@ namespace LadybugCore.Utilities
             {
                 IList<Record> records;
                 while ((records = RecordStream.Read(client.GetStream())) != null)
+                {
                     ReceivedRecord?.Invoke(records, client);
+                }
             }
             catch (Exception)
             {
@@ -111,7 +117,9 @@ namespace LadybugCore.Utilities
             disposed = true;
             listener.Stop();
             foreach (TcpClient client in clients.Keys)
+            {
                 client.Close();
+            }
         }
     }
 }

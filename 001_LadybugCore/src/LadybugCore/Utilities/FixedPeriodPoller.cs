@@ -48,7 +48,9 @@ namespace LadybugCore.Utilities
             lock (sync)
             {
                 if (running || stopped)
+                {
                     return;
+                }
                 running = true;
                 nextPoll = DateTime.UtcNow;
                 Monitor.PulseAll(sync);
@@ -104,7 +106,9 @@ namespace LadybugCore.Utilities
             lock (sync)
             {
                 if (stopped)
+                {
                     return;
+                }
                 this.running = running;
                 nextPoll = immediateRetrigger ? DateTime.UtcNow : DateTime.UtcNow.AddMilliseconds(periodMs);
                 Monitor.PulseAll(sync);
@@ -129,9 +133,13 @@ namespace LadybugCore.Utilities
                             break;
                         }
                         if (running && now >= nextPoll)
+                        {
                             break;
+                        }
                         if (!running)
+                        {
                             Monitor.Wait(sync);
+                        }
                         else
                         {
                             DateTime wakeAt = nextPoll < pauseAt ? nextPoll : pauseAt;
@@ -139,9 +147,13 @@ namespace LadybugCore.Utilities
                         }
                     }
                     if (stopped)
+                    {
                         return;
+                    }
                     if (!pausedNow)
+                    {
                         nextPoll = DateTime.UtcNow.AddMilliseconds(periodMs);
+                    }
                 }
 
                 if (pausedNow)
@@ -157,9 +169,13 @@ namespace LadybugCore.Utilities
                 catch (Exception ex)
                 {
                     if (pollError != null)
+                    {
                         pollError(ex);
+                    }
                     else
+                    {
                         Trace.WriteLine(name + ": poll error: " + ex.Message);
+                    }
                 }
             }
         }

@@ -12,7 +12,9 @@ namespace LadybugCore.Utilities
             byte[] x = a.ToByteArray();
             byte[] y = b.ToByteArray();
             for (int i = 0; i < x.Length; i++)
+            {
                 x[i] ^= y[i];
+            }
             return new Guid(x);
         }
 
@@ -24,7 +26,9 @@ namespace LadybugCore.Utilities
             byte[] x = baseGuid.ToByteArray();
             byte[] n = BitConverter.GetBytes(instance);
             for (int i = 0; i < n.Length; i++)
+            {
                 x[i] ^= n[i];
+            }
             return new Guid(x);
         }
     }

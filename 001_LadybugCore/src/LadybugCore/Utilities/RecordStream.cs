@@ -30,10 +30,14 @@ namespace LadybugCore.Utilities
         {
             byte[] header = ReadExactly(stream, 4);
             if (header == null)
+            {
                 return null;
+            }
             byte[] body = ReadExactly(stream, BitConverter.ToInt32(header, 0));
             if (body == null)
+            {
                 return null;
+            }
             using (MemoryStream ms = new MemoryStream(body))
             {
                 return ProtoBuf.Serializer.Deserialize<List<Record>>(ms);
@@ -48,7 +52,9 @@ namespace LadybugCore.Utilities
             {
                 int n = stream.Read(buffer, read, count - read);
                 if (n <= 0)
+                {
                     return null;
+                }
                 read += n;
             }
             return buffer;
