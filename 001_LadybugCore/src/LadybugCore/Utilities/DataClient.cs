@@ -20,7 +20,6 @@ namespace LadybugCore.Utilities
         private TcpClient tcpClient;
         private NetworkStream stream;
         private volatile bool disposed;
-        private bool started;
 
         public event Action<IList<Record>> ReceivedRecord;
 
@@ -36,14 +35,6 @@ namespace LadybugCore.Utilities
         /// </summary>
         public void Start()
         {
-            lock (writeLock)
-            {
-                if (started)
-                {
-                    return;
-                }
-                started = true;
-            }
             new Thread(Run) { IsBackground = true, Name = "DataClient " + address + ":" + port }.Start();
         }
 
