@@ -16,14 +16,10 @@ namespace Microsoft.AI.MachineLearning
         private readonly T[] data;
         private readonly int[] shape;
 
-        /// <summary>
-        /// A -1 dimension takes its size from the data.
-        /// </summary>
         protected TensorBase(T[] data, IEnumerable<long> shape)
         {
             this.data = data;
-            int known = (int)shape.Where(d => d >= 0).Aggregate(1L, (a, d) => a * d);
-            this.shape = shape.Select(d => d < 0 ? data.Length / known : (int)d).ToArray();
+            this.shape = shape.Select(d => (int)d).ToArray();
         }
 
         public IReadOnlyList<T> GetAsVectorView()

@@ -161,6 +161,8 @@ namespace SurfaceMLService.Tests
             Assert.False((bool)SourceListener.Field(general, "pccIsPaused"));
             var period = (IDictionary<string, object>)((IEnumerable<object>)SourceListener.Field(general, "pccEvaluationPeriodData")).Single();
             Assert.Equal(lastPush, (DateTime)period["periodStartTimeUtc"]);
+            // the next telemetry starts where this period ended
+            Assert.Equal(lastPush.AddDays(1), Data(service).GetLastTelemetryPushTime());
             Assert.Equal(8, ((IEnumerable<object>)period["modelAccuracyData"]).Count());
 
             EventWrittenEventArgs extended = listener.Events.Single(e => e.EventName == "PccTelemetryExtended");

@@ -76,6 +76,14 @@ namespace SurfaceMLService.Tests
             Assert.Equal(3, Count(store, CS_ENTRY_REASON));
             Assert.Equal(PredictiveHibernateModelEvaluator.ModelEvaluationType.RsEntry, Evaluations(service).Last().modelEvaluationType);
             Assert.Equal(102, Evaluations(service).Last().csEnterReasonData.ScenarioInstanceIdV2);
+
+            // disposed, the source evaluates no more (the exit, handled after the entry, marks the entry's handlers done)
+            Source(service).Dispose();
+            int started = trace.Lines.Count(l => l.Contains("EvaluateModel: start"));
+            Kernel.CsEntry((int)CSEnterExitReasons.IdleTimeout, 9, 103);
+            Kernel.CsExit((int)CSEnterExitReasons.InputKeyboard, 9, 103);
+            Assert.True(Wait.Until(() => Count(store, CS_EXIT_REASON) == 1));
+            Assert.Equal(started, trace.Lines.Count(l => l.Contains("EvaluateModel: start")));
         }
 
         [Fact]
@@ -131,8 +139,8 @@ namespace SurfaceMLService.Tests
             Assert.True(combined.matchedRsEntryAndExitEventsFound);
             Assert.Equal((int)CSEnterExitReasons.SleepHibernateShutdown, combined.matchedRsExitEventReason);
             Assert.Equal(4000, combined.durationInUs);
-            // a shutdown does not count as hibernated
-            Assert.False(combined.actualDidHibernateOrShutdown);
+            // a shutdown counts as hibernate or shutdown
+            Assert.True(combined.actualDidHibernateOrShutdown);
 
             // an evaluation without its exit stays waiting
             Kernel.CsEntry((int)CSEnterExitReasons.IdleTimeout, 4, 30);
@@ -171,6 +179,8 @@ namespace SurfaceMLService.Tests
             var period = (IDictionary<string, object>)periods.Single();
             Assert.Equal(lastPush, (DateTime)period["periodStartTimeUtc"]);
             Assert.Equal(lastPush.AddDays(1), (DateTime)period["periodEndTimeUtc"]);
+            // the next telemetry starts where this period ended
+            Assert.Equal(lastPush.AddDays(1), Data(service).GetLastTelemetryPushTime());
         }
     }
 }

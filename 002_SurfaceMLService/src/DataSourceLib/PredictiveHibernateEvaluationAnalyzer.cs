@@ -312,9 +312,10 @@ namespace SurfaceMLService.PredictiveHibernate
         public bool DidHibernateOrShutdownFromMatchedExitReason(int exitReason)
         {
 
-            // only a hibernate outcome counts here; shutdown is not treated as a hibernate
+            // a hibernate or a shutdown outcome counts here
 
-            if(exitReason == (int)WindowsEventDataSource.CSEnterExitReasons.Hibernate)
+            if(exitReason == (int)WindowsEventDataSource.CSEnterExitReasons.Hibernate ||
+               exitReason == (int)WindowsEventDataSource.CSEnterExitReasons.SleepHibernateShutdown)
             {
                 return true;
             }

@@ -105,6 +105,7 @@ namespace SurfaceMLService.PredictiveHibernate
                 this.GenerateEvaluationPeriodTelemetryWithinSpan(periodStartTime, periodEndTime, out evalPeriodData);
 
                 genTelemetry.eventData.evaluationPeriodData.Add(evalPeriodData);
+                genTelemetry.periodEndTimeUtc = periodEndTime;
 
                 Trace.WriteLine("PH - TelemetryCacheBuildPollerCallback: FINISHED building telemetry: " + periodStartTime.ToString() + " - " + periodEndTime.ToString());
 
@@ -130,7 +131,7 @@ namespace SurfaceMLService.PredictiveHibernate
             while ((eventCnt < MaxSequentialTelemetryPushEventCnt) &&
                 telemetryQueue.TryDequeue(out Telemetry telemetry))
             {
-                lastTelemetryPushTime = telemetry.telemetryCreationTimeUtc;
+                lastTelemetryPushTime = telemetry.periodEndTimeUtc;
 
                 telemetry.SendTelemetry(telemEventLogger);
                 telemetryPushed = true;
@@ -390,6 +391,9 @@ namespace SurfaceMLService.PredictiveHibernate
         private abstract class Telemetry
         {
             public DateTime telemetryCreationTimeUtc { get; set; }
+
+            // end of the last period this telemetry reports
+            public DateTime periodEndTimeUtc { get; set; }
 
             public Telemetry(DateTime _creationTime)
             {

@@ -61,6 +61,9 @@ namespace SurfaceMLService.Pcc
         {
             public DateTime telemetryCreationTimeUtc { get; set; }
 
+            // end of the last period this telemetry reports
+            public DateTime periodEndTimeUtc { get; set; }
+
             public Telemetry(DateTime _creationTime)
             {
                 telemetryCreationTimeUtc = _creationTime;
@@ -492,6 +495,7 @@ namespace SurfaceMLService.Pcc
                     GeneratePccEvalAndExtendedTelemetryWithinSpan(startTime, endTime, out pccEvalPeriodData, out extendedPccTelemetryPeriodData);
                     generalTelemetry.eventData.pccEvaluationPeriodData.Add(pccEvalPeriodData);
                     extendedTelemetry.eventData.extendedTelemetryPeriodData.Add(extendedPccTelemetryPeriodData);
+                    generalTelemetry.periodEndTimeUtc = extendedTelemetry.periodEndTimeUtc = endTime;
 
                     Trace.WriteLine("TelemetryCacheBuildPollerCallback: built telemetry: " + startTime.ToString() + "- " + endTime.ToString());
 
@@ -515,7 +519,7 @@ namespace SurfaceMLService.Pcc
             Trace.WriteLine("TelemetryCacheUploadPollerCallback: " + DateTime.UtcNow.ToString());
             while (cnt < MaxSequentialTelemetryPushEventCnt && (telemetryQueue.TryDequeue(out Telemetry telemetryItm) == true))
             {
-                lastTelemetryPushTime = telemetryItm.telemetryCreationTimeUtc;
+                lastTelemetryPushTime = telemetryItm.periodEndTimeUtc;
                 telemetryItm.SendTelemetry(telemEventLogger);
                 telemetryPushMarkerNeeded = true;
                 cnt++;

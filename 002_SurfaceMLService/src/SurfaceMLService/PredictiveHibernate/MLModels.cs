@@ -90,7 +90,7 @@ namespace SurfaceMLService.PredictiveHibernate
             public TensorInt64Bit TensorizeInt64ForInput(long value)
             {
                 long[] value_array = new long[] { value };
-                long[] dimensions = new long[] { -1, 1 };//does not use batching
+                long[] dimensions = new long[] { 1, 1 };//does not use batching
                 TensorInt64Bit tensorVal = TensorInt64Bit.CreateFromArray(dimensions, value_array);
                 return tensorVal;
             }

@@ -177,6 +177,7 @@ namespace SurfaceMLService.PredictiveHibernate
             catch (Exception e)
             {
                 Trace.WriteLine("PH - GenerateModelInputs: " + e.ToString() + ")");
+                modelInput = null;
             }
 
 

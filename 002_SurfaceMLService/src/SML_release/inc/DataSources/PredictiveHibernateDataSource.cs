@@ -306,6 +306,9 @@ namespace DataSourceLib.DataSources
         /// </summary>
         public override void Dispose()
         {
+            modelEvaluator.Dispose();
+            phAnalyzer.Dispose();
+            phTelemetryManager.Dispose();
             predictiveHibernateModel.Dispose();
             base.Dispose();
         }

@@ -309,6 +309,7 @@ namespace DataSourceLib.DataSources
              * - Free ML resources
              */
 
+            BatteryDataGatherPoller.Dispose();
             modelEvaluator.Dispose();
             pccAnalysis.Dispose();
             pccTelemetryManager.Dispose();
