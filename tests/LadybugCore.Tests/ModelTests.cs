@@ -28,7 +28,7 @@ namespace LadybugCore.Tests
                 new McuTargetStatus { Target = CommandDescriptor.McuTarget.SAM },
                 new UiSettings { DarkTheme = true },
                 new TrendlineMeta { Title = "t" },
-                new RequestData { RequestId = RequestData.REQUEST_ID.REQUEST_DESCRIPTOR },
+                new RequestData { RequestId = RequestData.REQUEST_ID.REQUEST_DESCRIPTOR, ByteData = new byte[] { 1, 2 } },
                 new Session { DebugCardName = "card", CrossBarValues = new List<(byte, byte)> { (1, 2) } },
                 new SeverityArgumentsConfig { Name = "sev" },
                 new CommandDescriptor { Name = "cmd" },
@@ -52,6 +52,7 @@ namespace LadybugCore.Tests
             Assert.Equal(4.5, ((DataPoint)copy[1]).Val);
             Assert.Equal(new DateTime(2026, 1, 2, 3, 4, 5), ((DataPoint)copy[1]).Timestamp);
             Assert.Equal(DatasourceConfig.COLLECTION_MODE.SUBSCRIBE, ((DatasourceConfig)copy[3]).CollectionMode);
+            Assert.Equal(new byte[] { 1, 2 }, ((RequestData)copy[12]).ByteData);
             Assert.Equal((1, 2), ((Session)copy[13]).CrossBarValues.Single());
             Assert.Equal("a.onnx,b.onnx", ((MLModel)copy[17]).FileName);
         }
@@ -159,11 +160,20 @@ namespace LadybugCore.Tests
             Assert.Equal("copied", destination.Name);
             Assert.True(destination.Deletable);
             Assert.Throws<Exception>(() => Reflection.CopyProperties(null, destination));
+            // a setter that is not public is copied too
+            InternalName named = new InternalName();
+            source.CopyProperties(named);
+            Assert.Equal("copied", named.Name);
 
             List<Type> derived = typeof(Record).FindDerivedTypes(typeof(Record).Assembly).ToList();
             Assert.Contains(typeof(DataPoint), derived);
             Assert.Contains(typeof(MLModel), derived);
             Assert.DoesNotContain(typeof(CommandResponseConfig), derived);
+        }
+
+        private class InternalName
+        {
+            public string Name { get; internal set; }
         }
 
         [Fact]

@@ -194,6 +194,7 @@ namespace LadybugCore.Model
             set => SetProperty(ref stringData, value);
             get => stringData; 
         }
+        [ProtoMember(4)]
         public byte[] ByteData { 
             set => SetProperty(ref byteData, value);
             get => byteData; 

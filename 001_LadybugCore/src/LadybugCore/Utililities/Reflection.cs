@@ -24,7 +24,7 @@ namespace LadybugCore.Utililities
                     .Where(c => c.srcProp.CanRead
                         && c.targetProperty != null
                         && (c.targetProperty.GetSetMethod(true) != null && !c.targetProperty.GetSetMethod(true).IsPrivate)
-                        && (c.targetProperty.GetSetMethod().Attributes & MethodAttributes.Static) == 0
+                        && (c.targetProperty.GetSetMethod(true).Attributes & MethodAttributes.Static) == 0
                         && c.targetProperty.PropertyType.IsAssignableFrom(c.srcProp.PropertyType))
                     .Select(c => new
                     {
