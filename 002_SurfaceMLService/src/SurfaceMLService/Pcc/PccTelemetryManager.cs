@@ -495,7 +495,8 @@ namespace SurfaceMLService.Pcc
                     GeneratePccEvalAndExtendedTelemetryWithinSpan(startTime, endTime, out pccEvalPeriodData, out extendedPccTelemetryPeriodData);
                     generalTelemetry.eventData.pccEvaluationPeriodData.Add(pccEvalPeriodData);
                     extendedTelemetry.eventData.extendedTelemetryPeriodData.Add(extendedPccTelemetryPeriodData);
-                    generalTelemetry.periodEndTimeUtc = extendedTelemetry.periodEndTimeUtc = endTime;
+                    generalTelemetry.periodEndTimeUtc = endTime;
+                    extendedTelemetry.periodEndTimeUtc = endTime;
 
                     Trace.WriteLine("TelemetryCacheBuildPollerCallback: built telemetry: " + startTime.ToString() + "- " + endTime.ToString());
 
