@@ -1,7 +1,6 @@
 using LadybugCore.Interfaces;
 using LadybugCore.Model;
 using LadybugCore.Utilities;
-using LadybugCore.Utililities;
 using System;
 using System.Collections.Generic;
 using System.Linq;

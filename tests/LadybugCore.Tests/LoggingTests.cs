@@ -1,6 +1,5 @@
 using LadybugCore.Model;
 using LadybugCore.Services;
-using LadybugCore.Utililities;
 using LadybugCore.Utilities;
 using System.Collections.Concurrent;
 using System.Diagnostics.Tracing;

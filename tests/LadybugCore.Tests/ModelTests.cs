@@ -1,5 +1,4 @@
 using LadybugCore.Model;
-using LadybugCore.Utililities;
 using LadybugCore.Utilities;
 using ProtoBuf;
 using System.ComponentModel;

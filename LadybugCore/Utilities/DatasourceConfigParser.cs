@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using LadybugCore.Model;
 
-namespace LadybugCore.Utililities
+namespace LadybugCore.Utilities
 {
     public class DatasourceConfigParser
     {

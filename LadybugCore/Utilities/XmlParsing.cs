@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 
-namespace LadybugCore.Utililities
+namespace LadybugCore.Utilities
 {
     public static class XmlParsing
     {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 
-namespace LadybugCore.Utililities
+namespace LadybugCore.Utilities
 { 
     public static class Reflection
     {

@@ -3,7 +3,7 @@ using LadybugCore.Model;
 using System;
 using System.Diagnostics;
 
-namespace LadybugCore.Utililities
+namespace LadybugCore.Utilities
 {
     public class LadybugTraceListener : TraceListener
     {
