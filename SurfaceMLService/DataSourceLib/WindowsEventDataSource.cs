@@ -148,7 +148,7 @@ namespace DataSourceLib
 
         public enum CsEntryReasons
         {
-            UserActivdward = (int)60,
+            UserActivityWake = (int)60,
             ReducedSessionDisplay = (int)61,
             ReducedSessionSleepTimer = (int)62
         }
@@ -227,10 +227,10 @@ namespace DataSourceLib
 
             PublishData(QueryData());
 
-            bool NotConnectedToItSuccess =
+            bool isPredictiveHibernateSupported =
                 DataSourceLib.DataSources.PredictiveHibernateDataSource.IsPredictiveHibernateFeatureSupported();
 
-            if (NotConnectedToItSuccess)
+            if (isPredictiveHibernateSupported)
             {
                 CsEnteredEvent += PublishCsEntryData;
                 CsExitEvent += PublishCsExitData;
@@ -398,7 +398,7 @@ namespace DataSourceLib
 
         public void PublishNewPsuTransitionsFromSshData(DateTime expirationTimestampUtc, PsuTransitionEventsRsp psuTransitionData)
         {
-            var newPsuTransistions = new List<AcDcEventData>();
+            var newPsuTransitions = new List<AcDcEventData>();
             var pastPsuTransitionsFromStore = DataPointParsing.GetAllDataPoints(dataStore, RequestData.POWER_BROADCAST_ACDC_POWER_SOURCE_STATUS);
             foreach (PsuTransitionEvent psuTransitionEvent in psuTransitionData.PsuEventCache.PsuEventCache)
             {
@@ -407,17 +407,17 @@ namespace DataSourceLib
 
                 if (psuTransitionEvent.UtcTimeSec != 0
                     && eventTimeStampUtc.CompareTo(expirationTimestampUtc) > 0
-                    && !newPsuTransistions.Any(r => r.timeStampUtc.CompareTo(eventTimeStampUtc) == 0)
+                    && !newPsuTransitions.Any(r => r.timeStampUtc.CompareTo(eventTimeStampUtc) == 0)
                     && !pastPsuTransitionsFromStore.Any(r => r.Timestamp.CompareTo(eventTimeStampUtc) == 0)
                     )
                 {
-                    newPsuTransistions.Add(new AcDcEventData() { powerSourceState = powerSourceState, timeStampUtc = eventTimeStampUtc, });
+                    newPsuTransitions.Add(new AcDcEventData() { powerSourceState = powerSourceState, timeStampUtc = eventTimeStampUtc, });
                 }
             }
 
-            if (newPsuTransistions.Any())
+            if (newPsuTransitions.Any())
             {
-                PublishAcDcPowerSourceEvents(newPsuTransistions);
+                PublishAcDcPowerSourceEvents(newPsuTransitions);
             }
         }
 

@@ -183,7 +183,7 @@ namespace SurfaceMLService.Pcc
             }
             var predictionInt = (int)lastPredictionUpdate.Val;
 
-            var predicitonByte = PccUtility.IntToFwPredictionByteArray(predictionInt);
+            var predictionBytes = PccUtility.IntToFwPredictionByteArray(predictionInt);
             var offset = (int)(currentTime - lastPredictionUpdate.Timestamp).TotalHours;
             var predictionStartTime = lastPredictionUpdate.Timestamp.AddHours(offset+1);
 
@@ -199,7 +199,7 @@ namespace SurfaceMLService.Pcc
                 }
                 else
                 {
-                    currPrediction[i] = (PccModel.PredictionOutput)predicitonByte[offset + i];
+                    currPrediction[i] = (PccModel.PredictionOutput)predictionBytes[offset + i];
                 }
             }
 

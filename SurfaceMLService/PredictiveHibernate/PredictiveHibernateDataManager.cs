@@ -17,7 +17,7 @@ namespace SurfaceMLService.PredictiveHibernate
     /// <summary>
     /// The PredictiveHibernateDataManager class manages the data that is recorded in a store that is used by the Predictive Hibernate model to train or evaluate, the results of which are also
     /// stored in this data store. It is also used by the PredictiveHibernateEvaluationAnalyzer to analyze the predictions vs the result - this data is also stored to be sent to the Ibiza cloud.
-    /// This class is nothing more than a presentation layer: it places data into a ILadybugCoreDataItemStore with some contract that the model knows - PredictiveHibernateModel.RecordModelTrainingData
+    /// This class is nothing more than a presentation layer: it places data into a LadybugCore IStore with some contract that the model knows - PredictiveHibernateModel.RecordModelTrainingData
     /// is then used to read from that same store and create the input instances for prediction, training, and eval.
     /// </summary>
     public class PredictiveHibernateDataManager
@@ -1029,20 +1029,20 @@ namespace SurfaceMLService.PredictiveHibernate
         // Cache out datums
         public void DataStoreCreated(IEnumerable<Record> records)
         {
-            var psuStatuses = records.Where(r => r is DataPoint && r.Id == RequestData.POWER_BROADCAST_MONITOR_STATUS).Select(r => r as DataPoint).ToList();
-            var monitorStatuses = records.Where(r => r is DataPoint && r.Id == RequestData.POWER_BROADCAST_ACDC_POWER_SOURCE_STATUS).Select(r => r as DataPoint).ToList();
+            var screenStatuses = records.Where(r => r is DataPoint && r.Id == RequestData.POWER_BROADCAST_MONITOR_STATUS).Select(r => r as DataPoint).ToList();
+            var psuStatuses = records.Where(r => r is DataPoint && r.Id == RequestData.POWER_BROADCAST_ACDC_POWER_SOURCE_STATUS).Select(r => r as DataPoint).ToList();
 
             // Notify of screen status updates
-            if (psuStatuses.Any())
+            if (screenStatuses.Any())
             {
                 ScreenStatusUpdated?.Invoke();
             }
             
             // Update latest Acdc Status
-            if (monitorStatuses.Any())
+            if (psuStatuses.Any())
             {
                 // In case multiple datapoints at same timestamp - they always set different value
-                lastAcDcStatus = (SYSTEM_POWER_CONDITION)(int)monitorStatuses.OrderByDescending(r => r.Timestamp).First().Val;
+                lastAcDcStatus = (SYSTEM_POWER_CONDITION)(int)psuStatuses.OrderByDescending(r => r.Timestamp).First().Val;
             }
         }
     }

@@ -174,7 +174,6 @@ namespace SurfaceMLService.PredictiveHibernate
 
                         if (matchingRSEvents.Any() && matchingRSExitEvents.Any())
                         {
-                            WindowsEventDataSource.CsEnterReasonEventStoredData matchedRSEntryEvent = matchingRSEvents.First();
                             matchedRSExitEvent = matchingRSExitEvents.First();
                             prevMatchedRSExitEventAndEntryFound = true;
                         }
@@ -186,8 +185,7 @@ namespace SurfaceMLService.PredictiveHibernate
                         }
                         else if (!matchingRSEvents.Any() && matchingRSExitEvents.Any())
                         {
-                            WindowsEventDataSource.CsExitReasonEventStoredData matchedRSExitEvent1 = matchingRSExitEvents.First();
-                            fallthroughMatchedRsEntryOrExitEventReasonForDebug = matchedRSExitEvent1.Reason;
+                            fallthroughMatchedRsEntryOrExitEventReasonForDebug = matchingRSExitEvents.First().Reason;
                             Trace.WriteLine("PH - AnalyzeModelEvaluations: WARNING: found matched RS exit event, but not RS entry event");
                         }
                     } // end if shouldAlsoCheckRSEntryExit 

@@ -72,7 +72,7 @@ namespace SurfaceMLService.PredictiveHibernate
             }
 
             //Skip model evaluation if it's a user-wake after CS entry
-            if (csEnterReasonEventData.Reason == (int)DataSourceLib.WindowsEventDataSource.CsEntryReasons.UserActivdward)
+            if (csEnterReasonEventData.Reason == (int)DataSourceLib.WindowsEventDataSource.CsEntryReasons.UserActivityWake)
             {
                 Trace.WriteLine("PredictiveHibernateModelEvaluator.EvaluateModel: Skipping model evaluation - CS enter reason = "+ csEnterReasonEventData.ReasonString);
                 return;

@@ -70,7 +70,7 @@ namespace SurfaceMLService.Tests
             Assert.Equal(10800u, timeout);
 
             // a user wake is skipped; the reduced-session reasons give an RsEntry evaluation
-            Kernel.CsEntry((int)CsEntryReasons.UserActivdward, 9, 101);
+            Kernel.CsEntry((int)CsEntryReasons.UserActivityWake, 9, 101);
             Kernel.CsEntry((int)CsEntryReasons.ReducedSessionDisplay, 9, 102);
             Assert.True(Wait.Until(() => Count(store, marker) == 2));
             Assert.Equal(3, Count(store, CS_ENTRY_REASON));

@@ -114,7 +114,7 @@ namespace DataSourceLib.DataSources
 
             GenerateCommandDescriptors(metaStore);
 
-            // create pccTelemetryManager
+            // create telemetry manager
             phTelemetryManager = new PredictiveHibernateTelemetryManager(predictiveHibernateDsData, smlsVersion, 3600000, 86400000);      // push telemetry every hour, reset every day
             phTelemetryManager.TelemetryPushed += TelemetryPushEvent;
 
