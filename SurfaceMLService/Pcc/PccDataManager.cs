@@ -742,11 +742,11 @@ namespace SurfaceMLService.Pcc
         }
         public double GetPsuStatusAtTimeStamp(DateTime timeStamp)
         {
-            return DataPointParsing.GetDataPointValuePriorOrEqualToTime(this.dataStore, timeStamp, 1, RequestData.POWER_BROADCAST_ACDC_POWER_SOURCE_STATUS);
+            return DataPointParsing.GetDataPointValuePriorOrEqualToTime(this.dataStore, timeStamp, (int)PccModel.DefaultAcDcStatus, RequestData.POWER_BROADCAST_ACDC_POWER_SOURCE_STATUS);
         }
         public double GetScreenStatusAtTimeStamp(DateTime timeStamp)
         {
-            return DataPointParsing.GetDataPointValuePriorOrEqualToTime(this.dataStore, timeStamp, 1, RequestData.POWER_BROADCAST_MONITOR_STATUS);
+            return DataPointParsing.GetDataPointValuePriorOrEqualToTime(this.dataStore, timeStamp, (int)PccModel.DefaultMonitorStatus, RequestData.POWER_BROADCAST_MONITOR_STATUS);
         }
         public double GetBatProtectionStatusAtTimeStamp(DateTime timeStamp, double defaultVal = 0)
         {

@@ -245,12 +245,12 @@ namespace SurfaceMLService.Pcc
         /// <returns></returns>
         public static float IsOnBatteryTimeRatio(IEnumerable<DataPoint> orderedAcDcStatusData, DateTime periodStart, DateTime periodEnd, DateTime currentTime, SYSTEM_POWER_CONDITION initialStatus = DefaultAcDcStatus)
         {
-            return DataPointParsing.GetDataValueTimeRatioWithinPeriod(orderedAcDcStatusData, 1, (int)initialStatus, periodStart, periodEnd, currentTime);
+            return DataPointParsing.GetDataValueTimeRatioWithinPeriod(orderedAcDcStatusData, (int)SYSTEM_POWER_CONDITION.PoDc, (int)initialStatus, periodStart, periodEnd, currentTime);
         }
 
         public static float IsScreenOffTimeRatio(IEnumerable<DataPoint> orderedScreenStatusData, DateTime periodStart, DateTime periodEnd, DateTime currentTime)
         {
-            return DataPointParsing.GetDataValueTimeRatioWithinPeriod(orderedScreenStatusData, 0, 1, periodStart, periodEnd, currentTime);
+            return DataPointParsing.GetDataValueTimeRatioWithinPeriod(orderedScreenStatusData, (int)MonitorPowerStatus.Off, (int)DefaultMonitorStatus, periodStart, periodEnd, currentTime);
         }
 
         public enum PccTimeZoneIds

@@ -316,7 +316,7 @@ namespace SurfaceMLService.Pcc
                 }
                 else
                 {
-                    modelPredictionData.predictionValueSentToFW = -3;
+                    modelPredictionData.predictionValueSentToFW = PccUtility.PredictionSendInvalidValue;
                 }
 
                 foreach (var modelEvalResultItem in evalEvent.modelEvalResults)

@@ -474,7 +474,7 @@ namespace SurfaceMLService.PredictiveHibernate
             // get index of the beginning of the window with currentTime
             // Note: First window provided may be short (not a full 15 minutes) because currentTime may be in the 
             //       middle of a 15 minute window
-            DateTime currentWindowStart = currentTime.AddMinutes(-(currentTime.Minute % 15));
+            DateTime currentWindowStart = currentTime.AddMinutes(-(currentTime.Minute % windowSizeInMins));
 
             // iterate through the windows to check
             for (int windowIndex = 0; windowIndex < windowsToCheck.Length; windowIndex++)
@@ -975,7 +975,7 @@ namespace SurfaceMLService.PredictiveHibernate
         {
             double psuStatus = 0;
 
-            psuStatus = DataPointParsing.GetDataPointValuePriorOrEqualToTime(dataStore, timeStamp, 1, RequestData.POWER_BROADCAST_ACDC_POWER_SOURCE_STATUS);
+            psuStatus = DataPointParsing.GetDataPointValuePriorOrEqualToTime(dataStore, timeStamp, (int)PredictiveHibernateModel.DefaultAcDcStatus, RequestData.POWER_BROADCAST_ACDC_POWER_SOURCE_STATUS);
 
             return psuStatus;
         }
@@ -986,7 +986,7 @@ namespace SurfaceMLService.PredictiveHibernate
         {
             double monitorStatus = 0;
 
-            monitorStatus = DataPointParsing.GetDataPointValuePriorOrEqualToTime(dataStore, timeStamp, 1, RequestData.POWER_BROADCAST_MONITOR_STATUS);
+            monitorStatus = DataPointParsing.GetDataPointValuePriorOrEqualToTime(dataStore, timeStamp, (int)PredictiveHibernateModel.DefaultMonitorStatus, RequestData.POWER_BROADCAST_MONITOR_STATUS);
 
             return monitorStatus;
         }

@@ -20,7 +20,7 @@ namespace SurfaceMLService.Utilities
 
         private const int EventThreadStopWaitMs = 3000;
 
-        public TimedEventProcessor(Action eventAction, string name, bool immediateTrigger = false, int periodMs = -1)
+        public TimedEventProcessor(Action eventAction, string name, bool immediateTrigger = false, int periodMs = Timeout.Infinite)
         {
             this.eventAction = eventAction;
 
@@ -29,7 +29,7 @@ namespace SurfaceMLService.Utilities
 
             this.eventTimerPeriodMs = periodMs;
 
-            if (this.eventTimerPeriodMs == -1)
+            if (this.eventTimerPeriodMs == Timeout.Infinite)
             {
                 this.timerEnabled = false;
             }
@@ -56,7 +56,7 @@ namespace SurfaceMLService.Utilities
         public void StopTimer()
         {
             this.timerEnabled = false;
-            this.eventTimer?.Change(-1, -1);
+            this.eventTimer?.Change(Timeout.Infinite, Timeout.Infinite);
         }
 
         public void StartTimer(bool immediateTrigger = false)

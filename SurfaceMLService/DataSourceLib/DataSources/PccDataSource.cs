@@ -13,6 +13,7 @@ using SurfaceMLService.Pcc;
 using SurfaceMLService.Devices;
 using static SurfaceMLService.Pcc.PccEvaluationAnalyzer;
 using Microsoft.Extensions.Logging;
+using SurfaceCommonHeaders;
 
 namespace DataSourceLib.DataSources
 {
@@ -225,12 +226,12 @@ namespace DataSourceLib.DataSources
         private int SendPredictionsToComponents(List<ModelEvaluationResult> modelEvalResults)
         {
             int fwpredictionSentStatus = 0;
-            byte[] predictions = new byte[24];
+            byte[] predictions = new byte[Battery.Constants.BatteryMaxPccPredictionCount];
             int offsetCount = 0;
 
             foreach (ModelEvaluationResult modelEval in modelEvalResults)
             {
-                if (modelEval.modelHourOffset < 24)
+                if (modelEval.modelHourOffset < Battery.Constants.BatteryMaxPccPredictionCount)
                 {
                     predictions[modelEval.modelHourOffset] = (byte)modelEval.output.label;
 
@@ -252,13 +253,13 @@ namespace DataSourceLib.DataSources
                 }
                 else
                 {
-                    fwpredictionSentStatus = -1;
+                    fwpredictionSentStatus = PccUtility.PredictionSendFailValue;
                     System.Diagnostics.Trace.WriteLine("Firmware Prediction FAILED to send (" + Convert.ToString(fwpredictionSentStatus, 2) + ")");
                 }
             }
             else
             {
-                fwpredictionSentStatus = -2;
+                fwpredictionSentStatus = PccUtility.PredictionSendSkipValue;
                 System.Diagnostics.Trace.WriteLine("Skipping Firmware Prediction Update: behavior disabled (" + Convert.ToString(fwpredictionSentStatus, 2) + ")");
             }
 
