@@ -211,8 +211,7 @@ namespace LadybugCore.Model
 
         public static string DataIdName(Guid id)
         {
-            RequestData request = new RequestData();
-            foreach (FieldInfo f in request.GetType().GetFields().Where(f  => f.FieldType == typeof(Guid)))
+            foreach (FieldInfo f in typeof(RequestData).GetFields().Where(f  => f.FieldType == typeof(Guid)))
             {
                 if ((Guid)f.GetValue(null) == id)
                 {

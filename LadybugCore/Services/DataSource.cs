@@ -87,7 +87,7 @@ namespace LadybugCore.Services
             switch (dsConfig.CollectionMode)
             {
                 case DatasourceConfig.COLLECTION_MODE.POLL_AND_PUSH:
-                    poller.PauseInDuration((int)dsConfig.CollectionDurationSeconds);
+                    poller.PauseInDuration(dsConfig.CollectionDurationSeconds);
                     poller.Continue();
                     poller.Paused += PollerPaused;
                     break;
@@ -194,7 +194,7 @@ namespace LadybugCore.Services
         protected void ResetPoller(bool immediateRetrigger = false)
         {
             poller.SetPolltimeMs(dsConfig.PollPeriodms);
-            poller.PauseInDuration((int)dsConfig.CollectionDurationSeconds);
+            poller.PauseInDuration(dsConfig.CollectionDurationSeconds);
             poller.Reset(dsConfig.CollectionMode == DatasourceConfig.COLLECTION_MODE.POLL_AND_PUSH, immediateRetrigger);
         }
     }

@@ -10,7 +10,6 @@ namespace LadybugCore.Utilities
         public static List<CommandResponseConfig> McuCommandConfigParser(string filePath)
         {
             List<CommandResponseConfig> commandsResponses = new List<CommandResponseConfig>();
-            RequestData data = new RequestData();
 
             XmlTextReader reader = new XmlTextReader(filePath);
             reader.XmlResolver = null;
@@ -29,7 +28,7 @@ namespace LadybugCore.Utilities
                             commandResponse = new CommandResponseConfig();
                             commandResponse.Name = reader.GetAttribute("Name");
                             commandResponse.Category = (CommandResponseConfig.DataCategory)Enum.Parse(typeof(CommandResponseConfig.DataCategory), reader.GetAttribute("Category"));
-                            commandResponse.DataGuid = (Guid)((data.GetType().GetField(reader.GetAttribute("DataIdName")).GetValue(null)));
+                            commandResponse.DataGuid = (Guid)typeof(RequestData).GetField(reader.GetAttribute("DataIdName")).GetValue(null);
                             commandResponse.Unit = reader.GetAttribute("Unit");
                         }
                         else if (reader.Name == "Command")

@@ -131,26 +131,26 @@ namespace DataSourceLib
 
         public enum CSEnterExitReasons
         {
-            PowerButton = (int)1,
-            ScreenOffRequest = (int)11,
-            IdleTimeout = (int)12,
-            SleepHibernateShutdown = (int)20,
-            ResumeFromHibernate = (int)25,
-            AcDcDisplayBurstSuppressed = (int)28,
-            InputKeyboard = (int)31,
-            InputMouse = (int)32,
-            ResumeModernStandby = (int)50,
-            InputTouch = (int)54,
-            RestrictedStandbyBatteryDrain = (int)55,
-            RestrictedStandbyDoze = (int)56,
-            Hibernate = (int)21
+            PowerButton = 1,
+            ScreenOffRequest = 11,
+            IdleTimeout = 12,
+            SleepHibernateShutdown = 20,
+            ResumeFromHibernate = 25,
+            AcDcDisplayBurstSuppressed = 28,
+            InputKeyboard = 31,
+            InputMouse = 32,
+            ResumeModernStandby = 50,
+            InputTouch = 54,
+            RestrictedStandbyBatteryDrain = 55,
+            RestrictedStandbyDoze = 56,
+            Hibernate = 21
         }
 
         public enum CsEntryReasons
         {
-            UserActivityWake = (int)60,
-            ReducedSessionDisplay = (int)61,
-            ReducedSessionSleepTimer = (int)62
+            UserActivityWake = 60,
+            ReducedSessionDisplay = 61,
+            ReducedSessionSleepTimer = 62
         }
 
         public enum SuspendResumeState
@@ -496,7 +496,7 @@ namespace DataSourceLib
                         TraceEventLevel.Verbose,
                         ulong.MaxValue);
 
-            ((TraceEventParser)traceEventSession.Source.Dynamic).AddCallbackForProviderEvents(null, @event =>
+            traceEventSession.Source.Dynamic.AddCallbackForProviderEvents(null, @event =>
             {
                 if (@event.ProviderGuid == KERNEL_POWER_LOCAL_PROVIDER_GUID &&
                     (int)@event.ID == KERNEL_POWER_LOCAL_CS_ENTER_REASON_ID)
@@ -508,7 +508,7 @@ namespace DataSourceLib
                     {
                         data.timestampUtc = @event.TimeStamp.ToUniversalTime();
                         data.Reason = (int)@event.PayloadByName("Reason");
-                        data.ReasonString = (string)@event.PayloadStringByName("Reason");     // this is the enum key as a string
+                        data.ReasonString = @event.PayloadStringByName("Reason");     // this is the enum key as a string
                         data.LidOpenState = (Boolean)@event.PayloadByName("LidOpenState");
                         data.ExternalMonitorConnectedState = (Boolean)@event.PayloadByName("ExternalMonitorConnectedState");
                         data.ScenarioInstanceId = (byte)@event.PayloadByName("ScenarioInstanceId");
@@ -537,7 +537,7 @@ namespace DataSourceLib
                     {
                         data.timestampUtc = @event.TimeStamp.ToUniversalTime();
                         data.Reason = (int)@event.PayloadByName("Reason");
-                        data.ReasonString = (string)@event.PayloadStringByName("Reason");     // this is the enum key as a string
+                        data.ReasonString = @event.PayloadStringByName("Reason");     // this is the enum key as a string
                         data.ScenarioInstanceIdV2 = (long)@event.PayloadByName("ScenarioInstanceIdV2");
                         data.BootId = (int)@event.PayloadByName("BootId");
                         data.DurationInUs = (long)@event.PayloadByName("DurationInUs");

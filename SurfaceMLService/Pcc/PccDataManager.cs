@@ -75,11 +75,11 @@ namespace SurfaceMLService.Pcc
                 modelEvalMetaDataBaseGuid = parentId.Xor(MODEL_EVAL_META_DATA_BASE_GUID);
                 modelEvalAnalysisMetaDataBaseGuid = parentId.Xor(MODEL_EVAL_ANALYSIS_META_DATA_BASE_GUID);
 
-                foreach (var eKey in Enum.GetValues(typeof(EvalDataKey)))
-                    evalGuidDict.Add((EvalDataKey)eKey, GenerateModelEvalMetaDataGuid((EvalDataKey)eKey, modelHourOffset));
+                foreach (EvalDataKey eKey in Enum.GetValues(typeof(EvalDataKey)))
+                    evalGuidDict.Add(eKey, GenerateModelEvalMetaDataGuid(eKey, modelHourOffset));
                 
-                foreach (var aKey in Enum.GetValues(typeof(EvalAnalysisDataKey)))
-                    evalAnalysisGuidDict.Add((EvalAnalysisDataKey)aKey, GenerateModelEvalAnalysisMetaDataGuid((EvalAnalysisDataKey)aKey, modelHourOffset));
+                foreach (EvalAnalysisDataKey aKey in Enum.GetValues(typeof(EvalAnalysisDataKey)))
+                    evalAnalysisGuidDict.Add(aKey, GenerateModelEvalAnalysisMetaDataGuid(aKey, modelHourOffset));
             }
             public List<Guid> EvalInputGuids()
             {
@@ -487,7 +487,7 @@ namespace SurfaceMLService.Pcc
 
             List<DataPoint> evalCreationMarkerDataPoints = DataPointParsing.GetDataPointsWithinInterval(this.dataStore, searchStart, searchEnd, PCC_MODEL_EVALUATION_CREATION_MARKER_GUID, false, true);
 
-            List<DateTime> timeStamps = new List<DateTime>(); ;
+            List<DateTime> timeStamps = new List<DateTime>();
 
             if (getCurrentVersionOnly)
                 timeStamps = evalCreationMarkerDataPoints.Where(r => r.Log == smlsVersion).Select(r => r.Timestamp).ToList();
@@ -505,7 +505,7 @@ namespace SurfaceMLService.Pcc
 
             List<DataPoint> dataPoints = DataPointParsing.GetDataPointsWithinInterval(this.dataStore, searchStart, searchEnd, PCC_MODEL_EVALUATION_CREATION_MARKER_GUID, false, true);
 
-            List<DateTime> timeStamps = new List<DateTime>(); ;
+            List<DateTime> timeStamps = new List<DateTime>();
             if (getCurrentVersionOnly)
                 timeStamps = dataPoints.Where(r => r.Log == smlsVersion).Select(r => r.Timestamp).ToList();
             else
@@ -522,7 +522,7 @@ namespace SurfaceMLService.Pcc
 
             List<DataPoint> evalCreationMarkerDataPoints = DataPointParsing.GetDataPointsWithinInterval(this.dataStore, searchStart, searchEnd, PCC_ANALYSIS_CREATION_MARKER_GUID, false, true);
 
-            List<DateTime> timeStamps = new List<DateTime>(); ;
+            List<DateTime> timeStamps = new List<DateTime>();
             if (getCurrentVersionOnly)
                 timeStamps = evalCreationMarkerDataPoints.Where(r => r.Log == smlsVersion).Select(r => r.Timestamp).ToList();
             else

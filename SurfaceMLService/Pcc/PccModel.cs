@@ -76,7 +76,7 @@ namespace SurfaceMLService.Pcc
 
             public TensorString TensorizeStringForInput(string value)
             {
-                string[] inputValue = { value.ToString() };
+                string[] inputValue = { value };
                 long[] TensorShape = { 1, 1 };
 
                 return TensorString.CreateFromArray(TensorShape, inputValue);

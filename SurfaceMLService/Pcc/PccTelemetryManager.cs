@@ -253,7 +253,6 @@ namespace SurfaceMLService.Pcc
 
         public void GeneratePccEvalAndExtendedTelemetryWithinSpan(DateTime periodStartTime, DateTime periodEndTime, out PccEvaluationPeriodData pccEvalPeriodData, out ExtendedPccTelemetryPeriodData extendedPccTelemetryPeriodData)
         {
-            DateTime _currTimeUtc = DateTime.UtcNow;
             pccEvalPeriodData = new PccEvaluationPeriodData();
             extendedPccTelemetryPeriodData = new ExtendedPccTelemetryPeriodData();
 

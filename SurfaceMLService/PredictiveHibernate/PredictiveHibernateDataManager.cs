@@ -526,43 +526,27 @@ namespace SurfaceMLService.PredictiveHibernate
         // Get the last marker timestamp we recorded for ourselves
         public DateTime GetLastModelEvaluationTimestamp()
         {
-            DateTime timestamp = DateTime.MinValue;
-
-            timestamp = GetLatestDataStoreTimestamp(dataStore, timestamp, PREDICTIVE_HIBERNATE_MODEL_EVALUATION_CREATION_MARKER_GUID);
-
-            return timestamp;
+            return GetLatestDataStoreTimestamp(dataStore, DateTime.MinValue, PREDICTIVE_HIBERNATE_MODEL_EVALUATION_CREATION_MARKER_GUID);
         }
 
 
         public DateTime GetLastDataStoreCreationTimestamp()
         {
-            DateTime timestamp = DateTime.MinValue;
-
-            timestamp = GetLatestDataStoreTimestamp(dataStore, timestamp, Worker.SMLS_DATASTORE_CREATION_MARKER_GUID);
-
-            return timestamp;
+            return GetLatestDataStoreTimestamp(dataStore, DateTime.MinValue, Worker.SMLS_DATASTORE_CREATION_MARKER_GUID);
         }
 
 
         // Get the last time we pushed telemetry for PH
         public DateTime GetLastTelemetryPushTime()
         {
-            DateTime timestamp = DateTime.MinValue;
-
-            timestamp = GetLatestDataStoreTimestamp(dataStore, timestamp, PREDICTIVE_HIBERNATE_TELEMETRY_PUSH_MARKER_GUID);
-
-            return timestamp;
+            return GetLatestDataStoreTimestamp(dataStore, DateTime.MinValue, PREDICTIVE_HIBERNATE_TELEMETRY_PUSH_MARKER_GUID);
         }
 
 
         // Get the last time we analyzed model evaluations
         public DateTime GetLastEvaluationAnalyzedTime()
         {
-            DateTime timestamp = DateTime.MinValue;
-
-            timestamp = GetLatestDataStoreTimestamp(dataStore, timestamp, PREDICTIVE_HIBERNATE_LAST_EVALUATION_ANALYZED_MARKER_GUID);
-
-            return timestamp;
+            return GetLatestDataStoreTimestamp(dataStore, DateTime.MinValue, PREDICTIVE_HIBERNATE_LAST_EVALUATION_ANALYZED_MARKER_GUID);
         }
 
 
@@ -973,22 +957,14 @@ namespace SurfaceMLService.PredictiveHibernate
         // Get the last psu status at a particular timestamp
         public double GetPsuStatusAtTimeStamp(DateTime timeStamp)
         {
-            double psuStatus = 0;
-
-            psuStatus = DataPointParsing.GetDataPointValuePriorOrEqualToTime(dataStore, timeStamp, (int)PredictiveHibernateModel.DefaultAcDcStatus, RequestData.POWER_BROADCAST_ACDC_POWER_SOURCE_STATUS);
-
-            return psuStatus;
+            return DataPointParsing.GetDataPointValuePriorOrEqualToTime(dataStore, timeStamp, (int)PredictiveHibernateModel.DefaultAcDcStatus, RequestData.POWER_BROADCAST_ACDC_POWER_SOURCE_STATUS);
         }
 
 
         // Get the last Monitor status at a particular timestamp
         public double GetScreenStatusAtTimeStamp(DateTime timeStamp)
         {
-            double monitorStatus = 0;
-
-            monitorStatus = DataPointParsing.GetDataPointValuePriorOrEqualToTime(dataStore, timeStamp, (int)PredictiveHibernateModel.DefaultMonitorStatus, RequestData.POWER_BROADCAST_MONITOR_STATUS);
-
-            return monitorStatus;
+            return DataPointParsing.GetDataPointValuePriorOrEqualToTime(dataStore, timeStamp, (int)PredictiveHibernateModel.DefaultMonitorStatus, RequestData.POWER_BROADCAST_MONITOR_STATUS);
         }
 
 

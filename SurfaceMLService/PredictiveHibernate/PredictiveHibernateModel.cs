@@ -91,25 +91,22 @@ namespace SurfaceMLService.PredictiveHibernate
             {
                 long[] value_array = new long[] { value };
                 long[] dimensions = new long[] { 1, 1 };//does not use batching
-                TensorInt64Bit tensorVal = TensorInt64Bit.CreateFromArray(dimensions, value_array);
-                return tensorVal;
+                return TensorInt64Bit.CreateFromArray(dimensions, value_array);
             }
             //Convert float into a TensorFloat type for model input by reshaping it into a 1x1 float array
             public TensorFloat TensorizeFloatForInput(float value)
             {
                 float[] value_array = new float[] { value };
                 long[] dimensions = new long[] { 1, 1 }; //does not use batching
-                TensorFloat tensorVal = TensorFloat.CreateFromArray(dimensions, value_array);
-                return tensorVal;
+                return TensorFloat.CreateFromArray(dimensions, value_array);
             }
 
             //Convert string into a TensorString type for model input by reshaping it into a 1x1 string array
             public TensorString TensorizeStringForInput(string value)
             {
-                string[] value_array = new string[] { value.ToString() };
+                string[] value_array = new string[] { value };
                 long[] dimensions = new long[] { 1, 1 };
-                TensorString tensorVal = TensorString.CreateFromArray(dimensions, value_array);
-                return tensorVal;
+                return TensorString.CreateFromArray(dimensions, value_array);
             }
 
             //Convert bool into a TensorBoolean type for model input by reshaping it into a 1x1 bool array
@@ -178,30 +175,30 @@ namespace SurfaceMLService.PredictiveHibernate
             LearningModelBinding learningModelBinding = new LearningModelBinding(learningModelSession);
 
             //Scalar Inputs
-            learningModelBinding.Bind($"ScreenOffEnterReason", input.TensorizeStringForInput(input.screenOffEnterReason));
-            learningModelBinding.Bind($"IsPowerSourceAc", input.TensorizeBoolForInput(input.isPowerSourceAc));
-            learningModelBinding.Bind($"IsAudioActive", input.TensorizeBoolForInput(input.isAudioActive));
-            learningModelBinding.Bind($"IsHibernateEnabled", input.TensorizeBoolForInput(input.isHibernateEnabled));
-            learningModelBinding.Bind($"IsEnergySaverActive", input.TensorizeBoolForInput(input.isEnergySaverActive));
-            learningModelBinding.Bind($"HibernateTimeoutSettingInSec", input.TensorizeInt64ForInput(input.hibernateTimeoutSettingInSec));
-            learningModelBinding.Bind($"HibernateBudgetPercentage", input.TensorizeInt64ForInput(input.hibernateBudgetPercentage));
-            learningModelBinding.Bind($"EntryBatteryRemainingCapacity", input.TensorizeInt64ForInput(input.entryBatteryRemainingCapacity));
-            learningModelBinding.Bind($"EntryBatteryFullCapacity", input.TensorizeInt64ForInput(input.entryBatteryFullCapacity));
-            learningModelBinding.Bind($"DOW", input.TensorizeStringForInput(input.dayOfWeek));
-            learningModelBinding.Bind($"HOD", input.TensorizeStringForInput(input.hourOfDay));
-            learningModelBinding.Bind($"IsCommercial", input.TensorizeBoolForInput(input.isCommercial));
-            learningModelBinding.Bind($"IsEducation", input.TensorizeBoolForInput(input.isEducation));
-            learningModelBinding.Bind($"ProductName", input.TensorizeStringForInput(input.productName));
-            learningModelBinding.Bind($"ProductLine", input.TensorizeStringForInput(input.productLine));
+            learningModelBinding.Bind("ScreenOffEnterReason", input.TensorizeStringForInput(input.screenOffEnterReason));
+            learningModelBinding.Bind("IsPowerSourceAc", input.TensorizeBoolForInput(input.isPowerSourceAc));
+            learningModelBinding.Bind("IsAudioActive", input.TensorizeBoolForInput(input.isAudioActive));
+            learningModelBinding.Bind("IsHibernateEnabled", input.TensorizeBoolForInput(input.isHibernateEnabled));
+            learningModelBinding.Bind("IsEnergySaverActive", input.TensorizeBoolForInput(input.isEnergySaverActive));
+            learningModelBinding.Bind("HibernateTimeoutSettingInSec", input.TensorizeInt64ForInput(input.hibernateTimeoutSettingInSec));
+            learningModelBinding.Bind("HibernateBudgetPercentage", input.TensorizeInt64ForInput(input.hibernateBudgetPercentage));
+            learningModelBinding.Bind("EntryBatteryRemainingCapacity", input.TensorizeInt64ForInput(input.entryBatteryRemainingCapacity));
+            learningModelBinding.Bind("EntryBatteryFullCapacity", input.TensorizeInt64ForInput(input.entryBatteryFullCapacity));
+            learningModelBinding.Bind("DOW", input.TensorizeStringForInput(input.dayOfWeek));
+            learningModelBinding.Bind("HOD", input.TensorizeStringForInput(input.hourOfDay));
+            learningModelBinding.Bind("IsCommercial", input.TensorizeBoolForInput(input.isCommercial));
+            learningModelBinding.Bind("IsEducation", input.TensorizeBoolForInput(input.isEducation));
+            learningModelBinding.Bind("ProductName", input.TensorizeStringForInput(input.productName));
+            learningModelBinding.Bind("ProductLine", input.TensorizeStringForInput(input.productLine));
 
             //Vector Inputs
             for (int i = 0; i < ModelInput.isUserActiveIndices.Length; i++)
-                learningModelBinding.Bind($"IsUserActive_" + ModelInput.isUserActiveIndices[i].ToString(),
-                    input.TensorizeBoolForInput(input.isUserActive[i] == true ? true : false));
+                learningModelBinding.Bind("IsUserActive_" + ModelInput.isUserActiveIndices[i].ToString(),
+                    input.TensorizeBoolForInput(input.isUserActive[i]));
 
             for (int i = 0; i < ModelInput.isOnAcIndices.Length; i++)
-                 learningModelBinding.Bind($"IsOnAc_" + ModelInput.isOnAcIndices[i].ToString(),
-                     input.TensorizeBoolForInput(input.isOnAc[i] == true ? true : false));
+                 learningModelBinding.Bind("IsOnAc_" + ModelInput.isOnAcIndices[i].ToString(),
+                     input.TensorizeBoolForInput(input.isOnAc[i]));
 
             // do the evaluation
             string correlationID = "RunId"; // can be anything
@@ -210,9 +207,8 @@ namespace SurfaceMLService.PredictiveHibernate
             //output structure 
             ModelOutput modelOutput = new ModelOutput();
 
-            var props = results.Outputs as IReadOnlyDictionary<string, object>;
-            var probabilitiesList = props["output_probability"] as IList<IDictionary<long, float>>;
-            IList<long> outputValues = (props["output_label"] as TensorInt64Bit)
+            var probabilitiesList = results.Outputs["output_probability"] as IList<IDictionary<long, float>>;
+            IList<long> outputValues = (results.Outputs["output_label"] as TensorInt64Bit)
                 .GetAsVectorView()
                 .ToList();
 

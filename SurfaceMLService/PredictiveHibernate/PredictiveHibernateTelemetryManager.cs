@@ -34,15 +34,15 @@ namespace SurfaceMLService.PredictiveHibernate
 
         // Telemetry defines
         public static string PREDICTIVE_HIBERNATE_TELEMETRY_EVENT_SOURCE_NAME = "Microsoft.Surface.SMLS.PredictiveHibernate";
-        private const int TelemetryPeriodLengthMs = (int)(24 * 60 * 60 * 1000);
-        private const int TelemetryBuildCheckPeriodMs = (int)(60 * 60 * 1000);
-        private const int TelemetryBuildDeferredCheckWaitMs = (int)(20 * 1000);                  // 20 sec
-        private const int TelemetryBuildDeferredCheckWaitMsAfterMonitorOff = (int)(6 * 60 * 1000); // 6 min
+        private const int TelemetryPeriodLengthMs = 24 * 60 * 60 * 1000;
+        private const int TelemetryBuildCheckPeriodMs = 60 * 60 * 1000;
+        private const int TelemetryBuildDeferredCheckWaitMs = 20 * 1000;                  // 20 sec
+        private const int TelemetryBuildDeferredCheckWaitMsAfterMonitorOff = 6 * 60 * 1000; // 6 min
         private static EventSourceOptions PredictiveHibernateTelemetryInfoOption_Critical = new EventSourceOptions { Keywords = (EventKeywords)Microsoft.Diagnostics.Telemetry.Internal.PartA_PrivTags.ProductAndServicePerformance };
         private const string PREDICTIVE_HIBERNATE_TELEMETRY_GENERAL_EVENT_NAME = "General";
 
         // Pacing defines
-        public const int TelemetryCacheUploadPeriodMs = (int)(5*1000);
+        public const int TelemetryCacheUploadPeriodMs = 5*1000;
         public const int MaxSequentialTelemetryPushEventCnt = 30;
 
 
