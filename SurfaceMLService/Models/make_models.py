@@ -4,8 +4,8 @@ that the code binds and reads, computing their outputs from their inputs. They a
 
   pcc.onnx                   PCC (PccModel.cs): the on-battery probability is the mean of the isOnBattery_* inputs;
                              outputs label (int64 [1]) and probabilities (float [1,2]).
-  predictive_hibernate.onnx  Predictive Hibernate (PredictiveHibernateModel.cs): the hibernate probability is the share of the
-                             IsUserActive_* windows without user activity; outputs output_label (int64 [N]) and
+  predictive_hibernate.onnx  Predictive Hibernate (PredictiveHibernateModel.cs): the hibernate probability is the share
+                             of the IsUserActive_* windows without user activity; outputs output_label (int64 [N]) and
                              output_probability (a sequence of maps int64 -> float).
 The label is the likelier class. Run with Debian's python3-onnx:  /usr/bin/python3 make_models.py
 """
